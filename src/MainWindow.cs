@@ -361,6 +361,15 @@ namespace Evdenia
 		return base.ProcessCmdKey(ref msg, keyData);
 	}
 
+	/// <summary>
+	/// Menu mnemonics need Alt, as on Windows; Mono would otherwise take plain characters typed
+	/// for the host as mnemonics.
+	/// </summary>
+	protected override bool ProcessDialogChar(char charCode)
+	{
+		return (ModifierKeys & Keys.Alt) == Keys.Alt && base.ProcessDialogChar(charCode);
+	}
+
 	public void SystemOn()
 	{
 		_systemOn = true;
@@ -596,6 +605,14 @@ namespace Evdenia
 				else
 				{
 					outString = "\x001B[G";
+				}
+				break;
+			case Keys.Tab:
+				// Mono raises no KeyPress for Shift+Tab, so its sequence is sent from here.
+				if (_shift)
+				{
+					outString = "\x001B[Z";
+					_leaveKeyPress = true;
 				}
 				break;
 			case Keys.Insert:

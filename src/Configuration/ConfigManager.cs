@@ -473,7 +473,8 @@ namespace Evdenia.Configuration
 		{
 			None,
 			Thread,
-			Main
+			Main,
+			Process
 		}
 
 		/// <summary>

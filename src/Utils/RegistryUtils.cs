@@ -9,7 +9,7 @@ namespace Evdenia.Utils
         /// Read a value from the specified registry key. Returns the value if obtained,
         /// otherwise default value specified.
         /// </summary>
-        public static T GetRegistryValue<T>(string key, string valueName, T defaultValue)
+        public static T GetRegistryValue<T>(string key, string valueName, T defaultValue = default)
         {
             if (typeof(T).IsPrimitive && defaultValue == null)
             {

@@ -1,0 +1,379 @@
+using System;
+using System.Linq;
+using System.Text;
+using Evdenia.Utils;
+
+namespace Evdenia
+{
+    /// <summary>
+    /// Turns the bytes the host sends (after telnet) into characters, VT100 sequences and the
+    /// host's private commands, and routes them to the terminal and the main window.
+    /// </summary>
+    internal class SequencesParser : IDisposable
+    {
+        /// <summary>
+        /// Prefix of both the private commands (host to client) and the replies (client to host).
+        /// </summary>
+        private const string CommandPrefix = "\x1B#$%&";
+
+        public enum ProcessStatus
+        {
+            Ok,
+            ResponseOk,
+            ResponseOkFinished,
+            ResponseError,
+            ResponseStorno
+        }
+
+        /// <summary>
+        /// SO selects G1 (semigraphics), SI selects G0 (the code page).
+        /// </summary>
+        public enum CharNumberSet
+        {
+            G0,
+            G1
+        }
+
+        private enum ParserState
+        {
+            Ground,
+            Escape,
+            CommandPrefix,
+            Csi,
+            Command
+        }
+
+        public delegate void ResponseGeneratedEventHandler(string response);
+
+        public event ResponseGeneratedEventHandler ResponseGenerated;
+
+        private readonly Utf8Buffer _utf8Buffer = new Utf8Buffer();
+        private readonly StringBuilder _sequence = new StringBuilder();
+
+        private MainWindow _mainWindow;
+        private ParserState _state;
+        private CharNumberSet _charNumberSet;
+
+        public EncodingUtils.CodePage CurrentCodePage { get; set; }
+
+        public bool NormalState => _state == ParserState.Ground;
+
+        private Terminal Terminal => _mainWindow.Terminal;
+
+        public void Init(MainWindow mainWindow)
+        {
+            _mainWindow = mainWindow;
+            CurrentCodePage = mainWindow.ConfigManager.CodePage;
+        }
+
+        public void Reset()
+        {
+            _state = ParserState.Ground;
+            _charNumberSet = CharNumberSet.G0;
+            _sequence.Clear();
+            _utf8Buffer.Clear();
+        }
+
+        public void Disconnect(bool networkError)
+        {
+            Reset();
+            _mainWindow.Disconnect(networkError);
+        }
+
+        /// <summary>
+        /// The cursor is hidden while a block of data is drawn, so it never stays at an old place.
+        /// </summary>
+        public void ReceiveDataStarted()
+        {
+            Terminal.SetCursorTimer(false);
+        }
+
+        public void ReceiveDataFinished()
+        {
+            Terminal.SetCursorTimer(Terminal.CursorOn);
+        }
+
+        public void ProcessByte(byte b)
+        {
+            if (_state == ParserState.Ground && _charNumberSet == CharNumberSet.G1 && b > 127)
+            {
+                // 128-175 and 255 have no glyph and show nothing.
+                var ch = EncodingUtils.SemiGraphicsToChar(b);
+                if (ch != '\0')
+                {
+                    ProcessChar(ch);
+                }
+                return;
+            }
+
+            if (CurrentCodePage != EncodingUtils.CodePage.Utf8)
+            {
+                ProcessChar(EncodingUtils.BytesToString(new[] { b }, CurrentCodePage)[0]);
+                return;
+            }
+
+            try
+            {
+                _utf8Buffer.Add(b);
+            }
+            catch (FormatException)
+            {
+                // A continuation byte without its lead byte is dropped.
+                _utf8Buffer.Clear();
+                return;
+            }
+
+            if (!_utf8Buffer.IsComplete())
+            {
+                return;
+            }
+
+            var s = _utf8Buffer.GetString();
+            _utf8Buffer.Clear();
+            foreach (var ch in s)
+            {
+                ProcessChar(ch);
+            }
+        }
+
+        private void ProcessChar(char ch)
+        {
+            switch (_state)
+            {
+                case ParserState.Ground:
+                    ProcessGroundChar(ch);
+                    break;
+                case ParserState.Escape:
+                    ProcessEscapeChar(ch);
+                    break;
+                case ParserState.CommandPrefix:
+                    // ESC '#' must go on with "$%&"; anything else drops the sequence.
+                    _sequence.Append(ch);
+                    if (!CommandPrefix.StartsWith(_sequence.ToString(), StringComparison.Ordinal))
+                    {
+                        _state = ParserState.Ground;
+                    }
+                    else if (_sequence.Length == CommandPrefix.Length)
+                    {
+                        _sequence.Clear();
+                        _state = ParserState.Command;
+                    }
+                    break;
+                case ParserState.Csi:
+                    if (ch >= 0x40 && ch <= 0x7E)
+                    {
+                        _state = ParserState.Ground;
+                        ExecuteCsi(_sequence.ToString(), ch);
+                    }
+                    else
+                    {
+                        _sequence.Append(ch);
+                    }
+                    break;
+                case ParserState.Command:
+                    if (ch != '\n')
+                    {
+                        _sequence.Append(ch);
+                        break;
+                    }
+                    _state = ParserState.Ground;
+                    ExecuteCommand(_sequence.ToString().TrimEnd('\r'));
+                    break;
+            }
+        }
+
+        private void ProcessGroundChar(char ch)
+        {
+            switch (ch)
+            {
+                case '\x1B':
+                    _sequence.Clear();
+                    _state = ParserState.Escape;
+                    break;
+                case '\b':
+                    Terminal.BkSpc();
+                    break;
+                case '\n':
+                case '\v':
+                case '\f':
+                    Terminal.LineFeed();
+                    break;
+                case '\r':
+                    Terminal.CarriageReturn();
+                    break;
+                case '\x0E':
+                    _charNumberSet = CharNumberSet.G1;
+                    break;
+                case '\x0F':
+                    _charNumberSet = CharNumberSet.G0;
+                    break;
+                case '\x05':
+                    // The answerback goes out as it is, without the reply frame.
+                    ResponseGenerated?.Invoke(_mainWindow.ConfigManager.Answerback);
+                    break;
+                default:
+                    if (!char.IsControl(ch))
+                    {
+                        Terminal.SaveChar(ch);
+                    }
+                    break;
+            }
+        }
+
+        private void ProcessEscapeChar(char ch)
+        {
+            _state = ParserState.Ground;
+            switch (ch)
+            {
+                case '[':
+                    _state = ParserState.Csi;
+                    break;
+                case '#':
+                    _sequence.Append(ch);
+                    _state = ParserState.CommandPrefix;
+                    break;
+                case '7':
+                    Terminal.SaveCursorPosition(true);
+                    break;
+                case '8':
+                    Terminal.RestoreCursorPosition(true);
+                    break;
+                case 'D':
+                    Terminal.LineFeed();
+                    break;
+                case 'E':
+                    Terminal.NextLine();
+                    break;
+                case 'c':
+                    Terminal.Reset();
+                    break;
+            }
+        }
+
+        private void ExecuteCsi(string parameters, char finalByte)
+        {
+            var values = parameters.Split(';');
+            try
+            {
+                switch (finalByte)
+                {
+                    case 'A':
+                        Terminal.CursorUp(GeneralUtils.GetAsIntegerOrDefault(values, 0, 1));
+                        break;
+                    case 'B':
+                        Terminal.CursorDown(GeneralUtils.GetAsIntegerOrDefault(values, 0, 1));
+                        break;
+                    case 'C':
+                        Terminal.CursorRight(GeneralUtils.GetAsIntegerOrDefault(values, 0, 1));
+                        break;
+                    case 'D':
+                        Terminal.CursorLeft(GeneralUtils.GetAsIntegerOrDefault(values, 0, 1));
+                        break;
+                    case 'H':
+                    case 'f':
+                        Terminal.SetCursorPosition(GeneralUtils.GetAsIntegerOrDefault(values, 0, 1),
+                            GeneralUtils.GetAsIntegerOrDefault(values, 1, 1));
+                        break;
+                    case 'J':
+                        Terminal.EraseDisplay(GeneralUtils.GetAsIntegerOrDefault(values, 0));
+                        break;
+                    case 'K':
+                        Terminal.EraseLine(GeneralUtils.GetAsIntegerOrDefault(values, 0));
+                        break;
+                    case 'L':
+                        Terminal.InsertLine(GeneralUtils.GetAsIntegerOrDefault(values, 0, 1));
+                        break;
+                    case 'M':
+                        Terminal.DeleteLine(GeneralUtils.GetAsIntegerOrDefault(values, 0, 1));
+                        break;
+                    case 'P':
+                        Terminal.DeleteChar(GeneralUtils.GetAsIntegerOrDefault(values, 0, 1));
+                        break;
+                    case 'X':
+                        Terminal.EraseChar(GeneralUtils.GetAsIntegerOrDefault(values, 0, 1));
+                        break;
+                    case 'r':
+                        if (parameters.Length == 0)
+                        {
+                            Terminal.ResetScrollRgn();
+                        }
+                        else
+                        {
+                            // A missing bottom line means the last line.
+                            Terminal.SetScrollRgn(GeneralUtils.GetAsIntegerOrDefault(values, 0, 1),
+                                GeneralUtils.GetAsIntegerOrDefault(values, 1, int.MaxValue));
+                        }
+                        break;
+                    case 'm':
+                        Terminal.SetTerminalAttributes(parameters.Length == 0 ? new[] { "0" } : values);
+                        break;
+                    case 'h':
+                    case 'l':
+                        // "?25;7" is two private modes: the leading '?' belongs to each value.
+                        var prefix = parameters.StartsWith("?", StringComparison.Ordinal) ? "?" : "";
+                        foreach (var value in parameters.TrimStart('?').Split(';'))
+                        {
+                            if (finalByte == 'h')
+                            {
+                                Terminal.H_Values(prefix + value);
+                            }
+                            else
+                            {
+                                Terminal.L_Values(prefix + value);
+                            }
+                        }
+                        break;
+                    case 's':
+                        Terminal.SaveCursorPosition();
+                        break;
+                    case 'u':
+                        Terminal.RestoreCursorPosition();
+                        break;
+                }
+            }
+            catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException)
+            {
+                // A sequence with values the terminal cannot read is dropped.
+            }
+        }
+
+        private void ExecuteCommand(string command)
+        {
+            var parts = command.Split('#');
+            var name = parts[0];
+            var fields = parts.Skip(1).ToArray();
+            switch (name)
+            {
+                default:
+                    // Unknown commands are dropped.
+                    break;
+            }
+        }
+
+        private void Respond(params string[] fields)
+        {
+            ResponseGenerated?.Invoke(CommandPrefix + string.Join("#", fields) + "\r\n");
+        }
+
+        private void Respond(ProcessStatus status)
+        {
+            switch (status)
+            {
+                case ProcessStatus.ResponseOk:
+                case ProcessStatus.ResponseOkFinished:
+                    Respond("ok");
+                    break;
+                case ProcessStatus.ResponseError:
+                    Respond("error");
+                    break;
+                case ProcessStatus.ResponseStorno:
+                    Respond("storno");
+                    break;
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}
