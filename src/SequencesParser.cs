@@ -229,7 +229,7 @@ namespace Evdenia
                     _state = ParserState.Csi;
                     break;
                 case '#':
-                    _sequence.Append(ch);
+                    _sequence.Append('\x1B').Append(ch);
                     _state = ParserState.CommandPrefix;
                     break;
                 case '7':

@@ -96,6 +96,8 @@ class Host:
         elif command == "sleep":
             time.sleep(float(argument))
         elif command == "close":
+            # shutdown wakes the receiving thread; close alone would not end the connection.
+            self.conn.shutdown(socket.SHUT_RDWR)
             self.conn.close()
         elif command and not command.startswith("#"):
             print("-- unknown script line: " + line.strip(), flush=True)

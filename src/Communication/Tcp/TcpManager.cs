@@ -280,7 +280,8 @@ namespace Evdenia.Communication.Tcp
             }
             catch (IOException) // Cancel called on MyNetworkStream or underlying Socket
             {               
-                Disconnected?.Invoke(true);
+                if (!_disconnectedByClient)
+                    Disconnected?.Invoke(true);
             }
             catch (ObjectDisposedException)
             {
