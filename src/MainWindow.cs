@@ -205,7 +205,7 @@ namespace Evdenia
 			Terminal.ClearSelection();
 			// The selection is cleared first so no highlight stays on the screen while the host
 			// ends the session.
-			DataRouter.SendString("\x1B\x1Bc");
+			DataRouter.SendString("\x001B\x001Bc");
 		}
 		else
 		{

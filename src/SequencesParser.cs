@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using Evdenia.CommonForms;
 using Evdenia.Utils;
 
 namespace Evdenia
@@ -15,6 +16,14 @@ namespace Evdenia
         /// Prefix of both the private commands (host to client) and the replies (client to host).
         /// </summary>
         private const string CommandPrefix = "\x1B#$%&";
+
+        /// <summary>
+        /// Commands that answer the host, so that malformed fields are answered with error.
+        /// </summary>
+        private static readonly string[] RepliedCommands =
+        {
+            "TERMINAL.SIZE", "PREVIEW.SHOW", "PREVIEW.UPDATE", "MESSAGE.SHOW", "CLIPBOARD.GET"
+        };
 
         public enum ProcessStatus
         {
@@ -40,7 +49,8 @@ namespace Evdenia
             Escape,
             CommandPrefix,
             Csi,
-            Command
+            Command,
+            PreviewData
         }
 
         public delegate void ResponseGeneratedEventHandler(string response);
@@ -178,6 +188,13 @@ namespace Evdenia
                     }
                     _state = ParserState.Ground;
                     ExecuteCommand(_sequence.ToString().TrimEnd('\r'));
+                    break;
+                case ParserState.PreviewData:
+                    if (_mainWindow.PreviewDataParser.ProcessChar(ch, out var status))
+                    {
+                        _state = ParserState.Ground;
+                        Respond(status);
+                    }
                     break;
             }
         }
@@ -342,13 +359,156 @@ namespace Evdenia
             var parts = command.Split('#');
             var name = parts[0];
             var fields = parts.Skip(1).ToArray();
+            try
+            {
+                ExecuteCommand(name, fields);
+            }
+            catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
+            {
+                // Missing or malformed fields: a command with a reply answers error, others are dropped.
+                if (RepliedCommands.Contains(name))
+                {
+                    Respond(ProcessStatus.ResponseError);
+                }
+            }
+        }
+
+        private void ExecuteCommand(string name, string[] fields)
+        {
             switch (name)
             {
+                case "TITLE.SET":
+                    _mainWindow.SetNewCaption(Text(fields[0]));
+                    break;
+                case "TITLE.FLICK":
+                    _mainWindow.SetFlickingCaption(Text(fields[0]));
+                    break;
+                case "SYSTEM.ON":
+                    _mainWindow.SystemOn();
+                    break;
+                case "SYSTEM.OFF":
+                    _mainWindow.SystemOff();
+                    break;
+                case "CLOSE.ALLOW":
+                    _mainWindow.CanClose = Flag(fields[0]);
+                    if (fields.Length > 1 && fields[1].Length > 0)
+                    {
+                        _mainWindow.CantCloseMessage = Text(fields[1]);
+                    }
+                    break;
+                case "KEYS.ESCSEQ":
+                    _mainWindow.SetEscKeyAsSequence(Flag(fields[0]));
+                    break;
+                case "EVENTS.EXT":
+                    _mainWindow.SendEventsExt = Flag(fields[0]);
+                    break;
+                case "TERMINAL.SIZE":
+                    _mainWindow.SendCharAndTerminalSize();
+                    break;
+                case "TERMINAL.RESOLUTION":
+                    _mainWindow.ChangeColumnsLinesResolution(Int(fields[0]), Int(fields[1]), Int(fields[2]));
+                    break;
+                case "MODE.SET":
+                    Terminal.User_H_Values(fields[0]);
+                    break;
+                case "MODE.RESET":
+                    Terminal.User_L_Values(fields[0]);
+                    break;
+                case "CURSOR.TYPE":
+                    Terminal.SetCursorType(Int(fields[0]));
+                    break;
+                case "DRAW.BOX":
+                    Terminal.DrawBox(Int(fields[0]), Int(fields[1]), Int(fields[2]), Int(fields[3]), Int(fields[4]));
+                    break;
+                case "DRAW.HLINE":
+                    if (fields.Length == 1)
+                    {
+                        Terminal.DrawHorizontalLine(Int(fields[0]));
+                    }
+                    else
+                    {
+                        Terminal.DrawHorizontalLine(Int(fields[0]), Int(fields[1]), Int(fields[2]));
+                    }
+                    break;
+                case "DRAW.VLINE":
+                    if (fields.Length == 1)
+                    {
+                        Terminal.DrawVerticalLine(Int(fields[0]));
+                    }
+                    else
+                    {
+                        Terminal.DrawVerticalLine(Int(fields[0]), Int(fields[1]), Int(fields[2]));
+                    }
+                    break;
+                case "DRAW.COLOR":
+                    Terminal.RedrawRgn(Int(fields[0]), Int(fields[1]), Int(fields[2]), Int(fields[3]));
+                    break;
+                case "SCROLL.AREA":
+                    Terminal.ScrollArea(fields[0], Int(fields[1]), Int(fields[2]), Int(fields[3]), Int(fields[4]));
+                    break;
+                case "SCREEN.SAVE":
+                    Terminal.SaveRestoreScreen(1, ref _charNumberSet);
+                    break;
+                case "SCREEN.RESTORE":
+                    Terminal.SaveRestoreScreen(0, ref _charNumberSet);
+                    break;
+                case "TOOLBAR.ENABLE":
+                    _mainWindow.ToolbarButtonsEnable(fields);
+                    break;
+                case "USERBAR.SET":
+                    _mainWindow.UserToolBarReset();
+                    _mainWindow.UserToolbarButtons(Enumerable.Range(0, (fields.Length + 2) / 3)
+                        .Select(i => string.Join("#", fields.Skip(i * 3).Take(3))).ToArray());
+                    break;
+                case "USERBAR.ENABLE":
+                    _mainWindow.UserToolbarIconsEnable(fields);
+                    break;
+                case "PREVIEW.SHOW":
+                    _mainWindow.PicturePreview(1, fields);
+                    break;
+                case "PREVIEW.HIDE":
+                    _mainWindow.PicturePreview(2);
+                    break;
+                case "PREVIEW.UPDATE":
+                    // False means the picture data follows and belongs to the PreviewDataParser.
+                    if (!_mainWindow.PicturePreview(3, fields))
+                    {
+                        _state = ParserState.PreviewData;
+                    }
+                    break;
+                case "DROP.ALLOW":
+                    _mainWindow.AllowDropAreas(string.Join("#", fields));
+                    break;
+                case "DROP.DISABLE":
+                    _mainWindow.DisableDropAreas();
+                    break;
+                case "MESSAGE.SHOW":
+                    using (var formMessage = new FormMessage())
+                    {
+                        formMessage.Init(fields);
+                        formMessage.ShowDialog(_mainWindow);
+                    }
+                    Respond(ProcessStatus.ResponseOk);
+                    break;
+                case "CLIPBOARD.SET":
+                    ClipboardUtils.SetData(Text(fields[0]), Text(fields[1]), Text(fields[2]));
+                    break;
+                case "CLIPBOARD.GET":
+                    Respond(EncodingUtils.StringToUtf8Base64(ClipboardUtils.GetIsL3Box() ?? ""),
+                        EncodingUtils.StringToUtf8Base64(ClipboardUtils.GetRtf()),
+                        EncodingUtils.StringToUtf8Base64(ClipboardUtils.GetTxt()));
+                    break;
                 default:
                     // Unknown commands are dropped.
                     break;
             }
         }
+
+        private static string Text(string field) => EncodingUtils.StringFromUtf8Base64(field);
+
+        private static int Int(string field) => StringUtils.StringToInt(field);
+
+        private static bool Flag(string field) => StringUtils.StringToInt(field) == 1;
 
         private void Respond(params string[] fields)
         {

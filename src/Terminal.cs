@@ -26,7 +26,9 @@ namespace Evdenia
         private const int MaxColumns = 999;
         private const int MaxLines = 999;
 
-        private const int MaxCharsPerDrawString = 10;
+        // One character a call: libgdiplus advances the glyphs of a longer string by the vertical
+        // scale, so whenever the cell's aspect differs from the font's they leave their cells.
+        private const int MaxCharsPerDrawString = 1;
         private const int MaxSavedScreens = 100;
 
         private Color _colorBackground;

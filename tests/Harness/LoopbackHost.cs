@@ -18,6 +18,11 @@ namespace Evdenia.Tests.Harness
         public static readonly Encoding Latin1 = Encoding.GetEncoding("iso-8859-1");
 
         /// <summary>
+        /// The terminal's answer to a telnet terminal-type request, as 1250 text.
+        /// </summary>
+        public static readonly string TelnetTypeReply = Cp1250.GetString(new byte[] { 255, 250, 24, 0 }) + "DEC-VT100" + Cp1250.GetString(new byte[] { 255, 240 });
+
+        /// <summary>
         /// The telnet offers the terminal sends when it connects.
         /// </summary>
         public const string TelnetOffers = "\u00ff\u00fd\u0001\u00ff\u00fd\u0003\u00ff\u00fb\u001f\u00ff\u00fb\u0018";

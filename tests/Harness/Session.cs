@@ -86,7 +86,6 @@ namespace Evdenia.Tests.Harness
         public string Screen() => string.Join("\n", Enumerable.Range(0, Lines).Select(Line)).TrimEnd('\n');
 
         private const string TerminalTypeReply = "\u00ff\u00fa\u0018\u0000DEC-VT100\u00ff\u00f0";
-        private int _syncs;
 
         /// <summary>
         /// Sends host output, then a telnet terminal-type request, and waits for its answer: the
@@ -98,10 +97,21 @@ namespace Evdenia.Tests.Harness
             Sync();
         }
 
+        /// <summary>
+        /// Sends a private command, ESC # $ % &amp; NAME #fields LF, and waits until it is handled.
+        /// </summary>
+        public void Command(string name, params string[] fields)
+        {
+            Show("\x1B#$%&" + string.Join("#", new[] { name }.Concat(fields)) + "\n");
+        }
+
+        public static string B64(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
+
         public void Sync()
         {
+            var before = LoopbackHost.Count(Host.ReceivedText(LoopbackHost.Latin1), TerminalTypeReply);
             Host.Send(new byte[] { 255, 250, 24, 1, 255, 240 });
-            Host.WaitFor(TerminalTypeReply, encoding: LoopbackHost.Latin1, count: ++_syncs);
+            Host.WaitFor(TerminalTypeReply, encoding: LoopbackHost.Latin1, count: before + 1);
         }
 
         /// <summary>
@@ -129,7 +139,7 @@ namespace Evdenia.Tests.Harness
 
         public static void Invoke(object target, string method, params object[] args)
         {
-            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+            target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
         }
 
         public void Dispose()
