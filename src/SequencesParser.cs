@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using Evdenia.CommonForms;
+using Evdenia.Communication.DataTransmit;
 using Evdenia.Utils;
 
 namespace Evdenia
@@ -22,7 +25,8 @@ namespace Evdenia
         /// </summary>
         private static readonly string[] RepliedCommands =
         {
-            "TERMINAL.SIZE", "PREVIEW.SHOW", "PREVIEW.UPDATE", "MESSAGE.SHOW", "CLIPBOARD.GET"
+            "TERMINAL.SIZE", "PREVIEW.SHOW", "PREVIEW.UPDATE", "MESSAGE.SHOW", "CLIPBOARD.GET",
+            "FILE.DOWNLOAD", "FILE.UPLOAD", "HTTP.DOWNLOAD", "HTTP.UPLOAD"
         };
 
         public enum ProcessStatus
@@ -50,7 +54,9 @@ namespace Evdenia
             CommandPrefix,
             Csi,
             Command,
-            PreviewData
+            PreviewData,
+            Download,
+            Upload
         }
 
         public delegate void ResponseGeneratedEventHandler(string response);
@@ -61,6 +67,8 @@ namespace Evdenia
         private readonly StringBuilder _sequence = new StringBuilder();
 
         private MainWindow _mainWindow;
+        private FileDownloader _fileDownloader;
+        private FileUploader _fileUploader;
         private ParserState _state;
         private CharNumberSet _charNumberSet;
 
@@ -194,6 +202,17 @@ namespace Evdenia
                     {
                         _state = ParserState.Ground;
                         Respond(status);
+                    }
+                    break;
+                case ParserState.Download:
+                    _fileDownloader.ProcessChar(ch);
+                    break;
+                case ParserState.Upload:
+                    // The error and storno endings are answered through ResponseReady.
+                    if (_fileUploader.ProcessChar(ch) && _state == ParserState.Upload)
+                    {
+                        _state = ParserState.Ground;
+                        Respond(ProcessStatus.ResponseOk);
                     }
                     break;
             }
@@ -498,9 +517,99 @@ namespace Evdenia
                         EncodingUtils.StringToUtf8Base64(ClipboardUtils.GetRtf()),
                         EncodingUtils.StringToUtf8Base64(ClipboardUtils.GetTxt()));
                     break;
+                case "FILE.DOWNLOAD":
+                    StartDownload(Text(fields[0]), Int(fields[1]), Int(fields[2]));
+                    break;
+                case "FILE.UPLOAD":
+                    StartUpload(Text(fields[0]), Int(fields[1]));
+                    break;
+                case "HTTP.DOWNLOAD":
+                case "HTTP.UPLOAD":
+                    var client = GeneralUtils.CreateWebClient(Headers(fields), Flag(fields[3]), Flag(fields[4]));
+                    var timeout = StringUtils.ParseSecondsAsMiliseconds(fields[2], 30000);
+                    RespondWhenDone(name == "HTTP.DOWNLOAD"
+                        ? FileUtils.DownloadFile(client, Text(fields[0]), Text(fields[1]), timeout, true)
+                        : FileUtils.UploadFile(client, Text(fields[0]), Text(fields[1]), timeout, true));
+                    break;
                 default:
                     // Unknown commands are dropped.
                     break;
+            }
+        }
+
+        private void StartDownload(string path, int block, int size)
+        {
+            _fileDownloader?.Dispose();
+            _fileDownloader = new FileDownloader();
+            _fileDownloader.BlockFinished += status =>
+            {
+                Respond(status);
+                if (status != ProcessStatus.ResponseOk)
+                {
+                    _state = ParserState.Ground;
+                }
+            };
+            var started = _fileDownloader.Init(path, block, size, out var initialStatus);
+            Respond(initialStatus);
+            if (started)
+            {
+                _state = ParserState.Download;
+            }
+        }
+
+        private void StartUpload(string path, int block)
+        {
+            _fileUploader?.Dispose();
+            _fileUploader = new FileUploader();
+            _fileUploader.ResponseReady += (status, buffer) =>
+            {
+                if (status == ProcessStatus.ResponseOk && buffer != null)
+                {
+                    Respond(Convert.ToBase64String(buffer));
+                    return;
+                }
+                _state = ParserState.Ground;
+                Respond(status);
+            };
+            var started = _fileUploader.Init(path, block, out var bytesLeft);
+            Respond(StringUtils.IntToString(bytesLeft));
+            if (started)
+            {
+                _state = ParserState.Upload;
+            }
+        }
+
+        /// <summary>
+        /// The optional sixth field holds "Name: value" lines separated by CR LF.
+        /// </summary>
+        private static NameValueCollection Headers(string[] fields)
+        {
+            var headers = new NameValueCollection();
+            if (fields.Length > 5)
+            {
+                foreach (var line in Text(fields[5]).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    var colon = line.IndexOf(':');
+                    headers[line.Substring(0, colon).Trim()] = line.Substring(colon + 1).Trim();
+                }
+            }
+            return headers;
+        }
+
+        /// <summary>
+        /// HTTP transfers run on while the parser goes on reading; the reply is sent when they end.
+        /// </summary>
+        private async void RespondWhenDone(Task<Tuple<string, string>> transfer)
+        {
+            try
+            {
+                var result = await transfer;
+                Respond(result.Item1, result.Item2);
+            }
+            catch (FormatException)
+            {
+                // An address that is not a URI.
+                Respond(ProcessStatus.ResponseError);
             }
         }
 
@@ -534,6 +643,8 @@ namespace Evdenia
 
         public void Dispose()
         {
+            _fileDownloader?.Dispose();
+            _fileUploader?.Dispose();
         }
     }
 }

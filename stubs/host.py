@@ -12,7 +12,8 @@ Script lines (from a file, or typed on standard input when no file is given):
     close           close the connection
     # ...           comment
 TEXT escapes: \\e \\r \\n \\t \\\\ \\xNN (a raw byte), {b64:TEXT} (base64 of the UTF-8 text),
-{b64file:PATH} (base64 of a file). Other characters are encoded with --encoding.
+{b64file:PATH} (base64 of a file), {b64file:PATH:START:COUNT} (base64 of COUNT bytes from byte
+START, for sending a file in blocks). Other characters are encoded with --encoding.
 """
 import argparse
 import base64
@@ -23,13 +24,13 @@ import sys
 import threading
 import time
 
-TOKEN = re.compile(r"\\x([0-9A-Fa-f]{2})|\\(.)|\{b64:(.*?)\}|\{b64file:(.*?)\}|(.)", re.S)
+TOKEN = re.compile(r"\\x([0-9A-Fa-f]{2})|\\(.)|\{b64:(.*?)\}|\{b64file:([^}:]*)(?::(\d+):(\d+))?\}|(.)", re.S)
 ESCAPES = {"e": b"\x1b", "r": b"\r", "n": b"\n", "t": b"\t", "\\": b"\\"}
 
 
 def parse_text(text, encoding):
     out = bytearray()
-    for hexbyte, escape, b64, b64file, char in TOKEN.findall(text):
+    for hexbyte, escape, b64, b64file, start, count, char in TOKEN.findall(text):
         if hexbyte:
             out += bytes([int(hexbyte, 16)])
         elif escape:
@@ -38,7 +39,8 @@ def parse_text(text, encoding):
             out += base64.b64encode(b64.encode("utf-8"))
         elif b64file:
             with open(b64file, "rb") as f:
-                out += base64.b64encode(f.read())
+                f.seek(int(start or 0))
+                out += base64.b64encode(f.read(int(count) if count else -1))
         else:
             out += char.encode(encoding)
     return bytes(out)

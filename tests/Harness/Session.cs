@@ -102,7 +102,16 @@ namespace Evdenia.Tests.Harness
         /// </summary>
         public void Command(string name, params string[] fields)
         {
-            Show("\x1B#$%&" + string.Join("#", new[] { name }.Concat(fields)) + "\n");
+            SendCommand(name, fields);
+            Sync();
+        }
+
+        /// <summary>
+        /// Sends a private command without waiting, for commands that data follows.
+        /// </summary>
+        public void SendCommand(string name, params string[] fields)
+        {
+            Host.Send("\x1B#$%&" + string.Join("#", new[] { name }.Concat(fields)) + "\n");
         }
 
         public static string B64(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
