@@ -1,10 +1,15 @@
 using System;
 using System.Collections.Specialized;
+using System.Drawing.Printing;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Evdenia.CommonForms;
+using Evdenia.Communication;
 using Evdenia.Communication.DataTransmit;
+using Evdenia.Print;
+using Evdenia.Properties;
 using Evdenia.Utils;
 
 namespace Evdenia
@@ -26,7 +31,7 @@ namespace Evdenia
         private static readonly string[] RepliedCommands =
         {
             "TERMINAL.SIZE", "PREVIEW.SHOW", "PREVIEW.UPDATE", "MESSAGE.SHOW", "CLIPBOARD.GET",
-            "FILE.DOWNLOAD", "FILE.UPLOAD", "HTTP.DOWNLOAD", "HTTP.UPLOAD"
+            "FILE.DOWNLOAD", "FILE.UPLOAD", "HTTP.DOWNLOAD", "HTTP.UPLOAD", "PRINT.INIT"
         };
 
         public enum ProcessStatus
@@ -56,7 +61,8 @@ namespace Evdenia
             Command,
             PreviewData,
             Download,
-            Upload
+            Upload,
+            PrintCapture
         }
 
         public delegate void ResponseGeneratedEventHandler(string response);
@@ -64,6 +70,7 @@ namespace Evdenia
         public event ResponseGeneratedEventHandler ResponseGenerated;
 
         private readonly Utf8Buffer _utf8Buffer = new Utf8Buffer();
+        private readonly Redirection _redirection = new Redirection();
         private readonly StringBuilder _sequence = new StringBuilder();
 
         private MainWindow _mainWindow;
@@ -71,6 +78,7 @@ namespace Evdenia
         private FileUploader _fileUploader;
         private ParserState _state;
         private CharNumberSet _charNumberSet;
+        private PrintWin.PrintSettings? _printSettings;
 
         public EncodingUtils.CodePage CurrentCodePage { get; set; }
 
@@ -82,6 +90,7 @@ namespace Evdenia
         {
             _mainWindow = mainWindow;
             CurrentCodePage = mainWindow.ConfigManager.CodePage;
+            _redirection.RedirectCompleted += HandleRedirectCompleted;
         }
 
         public void Reset()
@@ -206,6 +215,13 @@ namespace Evdenia
                     break;
                 case ParserState.Download:
                     _fileDownloader.ProcessChar(ch);
+                    break;
+                case ParserState.PrintCapture:
+                    // The capture ends with ESC [ x i, which Redirection recognises.
+                    if (_redirection.Add(ch))
+                    {
+                        _state = ParserState.Ground;
+                    }
                     break;
                 case ParserState.Upload:
                     // The error and storno endings are answered through ResponseReady.
@@ -364,6 +380,13 @@ namespace Evdenia
                         break;
                     case 'u':
                         Terminal.RestoreCursorPosition();
+                        break;
+                    case 'i':
+                        if (parameters == "5")
+                        {
+                            _redirection.Init(Redirection.RedirectType.Print);
+                            _state = ParserState.PrintCapture;
+                        }
                         break;
                 }
             }
@@ -531,9 +554,73 @@ namespace Evdenia
                         ? FileUtils.DownloadFile(client, Text(fields[0]), Text(fields[1]), timeout, true)
                         : FileUtils.UploadFile(client, Text(fields[0]), Text(fields[1]), timeout, true));
                     break;
+                case "PRINT.INIT":
+                    var printerName = Text(fields[0]);
+                    var settings = new PrintWin.PrintSettings
+                    {
+                        PrinterName = printerName,
+                        DocumentName = Text(fields[1]),
+                        CopiesStr = fields[2],
+                        ColorPrint = fields[3],
+                        Collate = fields[4],
+                        Duplex = fields[5],
+                        Orientation = fields[6],
+                        Quality = fields[7],
+                        PaperSourceRawKind = fields[8],
+                        PaperSizeRawKind = fields[9]
+                    };
+                    // An empty name means the default printer. The installed list is asked first, as
+                    // Mono throws instead of reporting an unknown name as not valid.
+                    if (printerName.Length > 0 && (!PrinterSettings.InstalledPrinters.Cast<string>().Contains(printerName)
+                                                   || GeneralUtils.GetPrinterSettings(printerName) == null))
+                    {
+                        Respond(ProcessStatus.ResponseError);
+                        break;
+                    }
+                    _printSettings = settings;
+                    Respond(ProcessStatus.ResponseOk);
+                    break;
                 default:
                     // Unknown commands are dropped.
                     break;
+            }
+        }
+
+        /// <summary>
+        /// Prints what the host sent between CSI 5 i and CSI 4 i with the settings of PRINT.INIT.
+        /// </summary>
+        private void HandleRedirectCompleted(Redirection.RedirectType redirectType)
+        {
+            var data = _redirection.Receive();
+            _redirection.Finish();
+            if (!_printSettings.HasValue)
+            {
+                WindowsFormsUtils.ShowErrorMessageBox(Strings.PrintNotInitialized, Strings.PrintError);
+                return;
+            }
+
+            if (data.Length < 2 || data[0] != '\x1B' || "0Aa".IndexOf(data[1]) < 0)
+            {
+                WindowsFormsUtils.ShowErrorMessageBox(Strings.PrintDataHasInvalidStartSequence, Strings.PrintError);
+                return;
+            }
+
+            using (var printWin = new PrintWin(_printSettings.Value))
+            {
+                printWin.Init();
+                switch (printWin.CurrentPrintTaskState)
+                {
+                    case PrintBase.PrintTaskState.Initialized:
+                        printWin.DoPrint(data.ToList());
+                        break;
+                    case PrintBase.PrintTaskState.NoPrinterAvailable:
+                        WindowsFormsUtils.ShowErrorMessageBox(Strings.NoPrinterAvailable, Strings.PrintError);
+                        break;
+                    default:
+                        WindowsFormsUtils.ShowErrorMessageBox(string.Format(CultureInfo.InvariantCulture, Strings.PrinterNotFound,
+                            _printSettings.Value.PrinterName), Strings.PrintError);
+                        break;
+                }
             }
         }
 

@@ -41,6 +41,11 @@ namespace Evdenia.Print
         /// paper.
         /// </summary>
         protected const string PrintFontName = "Courier New";
+
+        /// <summary>
+        /// Print pages are laid out in points.
+        /// </summary>
+        protected const int PointsPerInch = 72;
         protected PrintDocument PrintDocument;
         protected Point PrinterDpi;
         protected Point PrintAreaSize;

@@ -103,19 +103,17 @@ namespace Evdenia.Print
 
         private void PrintScreenEventHandler(object sender, PrintPageEventArgs ev)
         {
-            // DPI is only known from the page Graphics, so sizes are recomputed in the handler
-            // rather than in Init.
-            InitDpiAwareVariables(MathUtils.IntRound(ev.Graphics.DpiX), MathUtils.IntRound(ev.Graphics.DpiY));
+            // Sizes are in points (72 per inch); see PrintWin.PrintPageEventHandler.
+            InitDpiAwareVariables(PointsPerInch, PointsPerInch);
             InitPrintVariables();
 
-            // Pixel units make the DPI-based sizes map directly onto printer pixels.
-            ev.Graphics.PageUnit = GraphicsUnit.Pixel;
+            ev.Graphics.PageUnit = GraphicsUnit.Point;
             CurrentPageGraphics = ev.Graphics;
             for (int i = 0; i < _terminalCells.Length; ++i)
             {
                 Terminal.OutputCell actualCell = _terminalCells[i];
                 StringFormat stFormat = StringFormat.GenericTypographic;
-                using var font = new Font(PrintFontName, CurrentCharSize.Y, actualCell.FontStyle, GraphicsUnit.Pixel);
+                using var font = new Font(PrintFontName, CurrentCharSize.Y, actualCell.FontStyle, GraphicsUnit.Point);
                 // The measured width of the reference character gives the natural glyph width used
                 // to compute the horizontal scale factor.
                 var drawnCharPiece = CurrentPageGraphics.MeasureString(MeasuredCharacter, font, int.MaxValue, stFormat);

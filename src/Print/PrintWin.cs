@@ -440,17 +440,17 @@ namespace Evdenia.Print
             if (_firstPage)
             {
                 _firstPage = false;
-                // DPI is only known from the page Graphics, so the dot sizes are computed once, on
-                // the first PrintPage call. Later pages keep the font state carried over from the
-                // previous page.
-                InitDpiAwareVariables(MathUtils.IntRound(ev.Graphics.DpiX), MathUtils.IntRound(ev.Graphics.DpiY));
+                // The sizes are computed once, on the first PrintPage call, in points (72 per inch).
+                // Later pages keep the font state carried over from the previous page.
+                InitDpiAwareVariables(PointsPerInch, PointsPerInch);
                 InitPrintVariables();
                 SetFont();
             }
 
-            // All coordinates in this class are printer dots, so the page unit must be pixels
-            // before anything is drawn.
-            ev.Graphics.PageUnit = GraphicsUnit.Pixel;
+            // All coordinates in this class are points, so the page unit must be points before
+            // anything is drawn; fonts are sized in points too (libgdiplus takes font pixels on a
+            // print page for points, so a layout in printer pixels prints only on Windows).
+            ev.Graphics.PageUnit = GraphicsUnit.Point;
             CurrentPageGraphics = ev.Graphics;
             do
             {
@@ -717,7 +717,7 @@ namespace Evdenia.Print
             // box drawing.
             var charFontStyle = EncodingUtils.IsSemiGraphical(character) ? FontStyle.Regular : CurrentFontFlags.FontStyle;
             var stringFormat = StringFormat.GenericTypographic;
-            using (var font = new Font(CurrentFontFlags.FontName, CurrentCharSize.Y, charFontStyle, GraphicsUnit.Pixel))
+            using (var font = new Font(CurrentFontFlags.FontName, CurrentCharSize.Y, charFontStyle, GraphicsUnit.Point))
             {
                 // The font's natural width is measured on a reference character, so horizontal
                 // scaling can force every glyph to the pitch width.
