@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Drawing.Printing;
 using System.Globalization;
 using System.Linq;
@@ -31,7 +32,10 @@ namespace Evdenia
         private static readonly string[] RepliedCommands =
         {
             "TERMINAL.SIZE", "PREVIEW.SHOW", "PREVIEW.UPDATE", "MESSAGE.SHOW", "CLIPBOARD.GET",
-            "FILE.DOWNLOAD", "FILE.UPLOAD", "HTTP.DOWNLOAD", "HTTP.UPLOAD", "PRINT.INIT"
+            "FILE.DOWNLOAD", "FILE.UPLOAD", "HTTP.DOWNLOAD", "HTTP.UPLOAD", "PRINT.INIT",
+            "DIALOG.OPEN", "DIALOG.SAVE", "DIALOG.FOLDER", "PROGRAM.RUN", "PROGRAM.TERMINAL",
+            "INFO.COMPUTER", "INFO.USER", "INFO.OS", "INFO.DOTNET", "INFO.ENV", "INFO.PRINTERS",
+            "INFO.VERSION", "INFO.FOLDERS", "INFO.ADDRESS", "INFO.ID"
         };
 
         public enum ProcessStatus
@@ -405,9 +409,10 @@ namespace Evdenia
             {
                 ExecuteCommand(name, fields);
             }
-            catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException)
+            catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException || e is Win32Exception)
             {
-                // Missing or malformed fields: a command with a reply answers error, others are dropped.
+                // Missing or malformed fields, or a program that does not start: a command with a
+                // reply answers error, others are dropped.
                 if (RepliedCommands.Contains(name))
                 {
                     Respond(ProcessStatus.ResponseError);
@@ -580,11 +585,92 @@ namespace Evdenia
                     _printSettings = settings;
                     Respond(ProcessStatus.ResponseOk);
                     break;
+                case "DIALOG.OPEN":
+                    if (WindowsFormsUtils.OpenFileDialog(Text(fields[0]), Text(fields[1]), Int(fields[2]), Text(fields[3]),
+                            Flag(fields[4]), out var fileNames))
+                    {
+                        Respond(new[] { "ok" }.Concat(fileNames.Select(EncodingUtils.StringToUtf8Base64)).ToArray());
+                    }
+                    else
+                    {
+                        Respond(ProcessStatus.ResponseStorno);
+                    }
+                    break;
+                case "DIALOG.SAVE":
+                    if (WindowsFormsUtils.SaveFileDialog(Text(fields[0]), Text(fields[1]), Text(fields[2]), Int(fields[3]),
+                            Text(fields[4]), Text(fields[5]), Flag(fields[6]), out var fileName, out var filterIndex))
+                    {
+                        Respond("ok", EncodingUtils.StringToUtf8Base64(fileName), StringUtils.IntToString(filterIndex));
+                    }
+                    else
+                    {
+                        Respond(ProcessStatus.ResponseStorno);
+                    }
+                    break;
+                case "DIALOG.FOLDER":
+                    if (WindowsFormsUtils.FolderBrowserDialog(Text(fields[0]), Text(fields[1]), out var folder))
+                    {
+                        Respond("ok", EncodingUtils.StringToUtf8Base64(folder));
+                    }
+                    else
+                    {
+                        Respond(ProcessStatus.ResponseStorno);
+                    }
+                    break;
+                case "PROGRAM.RUN":
+                    GeneralUtils.RunProgram(Text(fields[0]), Text(fields[1]), NullIfEmpty(Text(fields[2])),
+                        NullIfEmpty(Text(fields[3])), fields[4].Length == 0 ? (int?)null : Int(fields[4]));
+                    Respond(ProcessStatus.ResponseOk);
+                    break;
+                case "PROGRAM.TERMINAL":
+                    GeneralUtils.RunEvdenia(NullIfEmpty(Text(fields[0])), Int(fields[1]), Flag(fields[2]), Text(fields[3]),
+                        fields[4], Flag(fields[5]));
+                    Respond(ProcessStatus.ResponseOk);
+                    break;
+                case "INFO.COMPUTER":
+                    Respond(EncodingUtils.StringToUtf8Base64(GeneralUtils.GetComputerName()));
+                    break;
+                case "INFO.USER":
+                    Respond(EncodingUtils.StringToUtf8Base64(GeneralUtils.GetUsername()));
+                    break;
+                case "INFO.OS":
+                    GeneralUtils.GetOsVersion(out var platformId, out var osVersion, out var osVersionText, out var architecture);
+                    Respond(platformId, osVersion, EncodingUtils.StringToUtf8Base64(osVersionText), architecture);
+                    break;
+                case "INFO.DOTNET":
+                    GeneralUtils.GetDotNetVariants(out var dotnetVersion, out var runtimes);
+                    Respond(EncodingUtils.StringToUtf8Base64(dotnetVersion), EncodingUtils.StringToUtf8Base64(runtimes));
+                    break;
+                case "INFO.ENV":
+                    Respond(EncodingUtils.StringToUtf8Base64(GeneralUtils.GetEnvironmentVariableValue(Text(fields[0]))));
+                    break;
+                case "INFO.PRINTERS":
+                    GeneralUtils.GetPrintersList(out var printers, out var defaultRank);
+                    Respond(new[] { StringUtils.IntToString(defaultRank) }.Concat(printers.Select(EncodingUtils.StringToUtf8Base64)).ToArray());
+                    break;
+                case "INFO.VERSION":
+                    var version = WindowsFormsUtils.GetVersion();
+                    Respond(version, StringUtils.IntToString(GeneralUtils.ProductVersionToInt(version)));
+                    break;
+                case "INFO.FOLDERS":
+                    Respond(EncodingUtils.StringToUtf8Base64(FileUtils.GetDocumentsFolder()),
+                        EncodingUtils.StringToUtf8Base64(FileUtils.GetTemporaryFolder()),
+                        EncodingUtils.StringToUtf8Base64(_mainWindow.ConfigManager.Documents));
+                    break;
+                case "INFO.ADDRESS":
+                    var endpoint = _mainWindow.DataRouter.TcpManager.GetLocalEndpoint();
+                    Respond(endpoint.Address.ToString(), StringUtils.IntToString(endpoint.Port));
+                    break;
+                case "INFO.ID":
+                    Respond(EncodingUtils.StringToUtf8Base64(_mainWindow.ConfigManager.CacheProcId ?? ""));
+                    break;
                 default:
                     // Unknown commands are dropped.
                     break;
             }
         }
+
+        private static string NullIfEmpty(string value) => value.Length == 0 ? null : value;
 
         /// <summary>
         /// Prints what the host sent between CSI 5 i and CSI 4 i with the settings of PRINT.INIT.

@@ -54,7 +54,14 @@ namespace Evdenia.Utils
         public static bool ShowSecurityAlertDialog(bool critical, string host, X509Certificate2 certificate,
             List<string> messages)
         {
-            
+            // Certificate validation runs on the thread that completes the handshake; the dialog
+            // belongs to the main window's thread.
+            var mainForm = GetMainForm();
+            if (mainForm.InvokeRequired)
+            {
+                return (bool)mainForm.Invoke(new Func<bool>(() => ShowSecurityAlertDialog(critical, host, certificate, messages)));
+            }
+
             using (var securityAlert = new CertificateAlertDialog(critical, host, certificate))
             {
                 securityAlert.SetMessages(messages);

@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 
@@ -27,13 +30,15 @@ namespace Evdenia.Tests.Harness
         /// </summary>
         public const string TelnetOffers = "\u00ff\u00fd\u0001\u00ff\u00fd\u0003\u00ff\u00fb\u001f\u00ff\u00fb\u0018";
 
-        private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly TcpListener _listener;
         private readonly List<byte> _received = new List<byte>();
         private TcpClient _client;
-        private NetworkStream _stream;
+        private System.IO.Stream _stream;
 
-        public LoopbackHost()
+        public LoopbackHost(int port = 0)
         {
+            _listener = new TcpListener(IPAddress.Loopback, port);
+            _listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             _listener.Start();
         }
 
@@ -41,17 +46,42 @@ namespace Evdenia.Tests.Harness
 
         public bool ClientClosed { get; private set; }
 
-        public void Accept(int timeoutMs = 10000)
+        /// <summary>
+        /// Accepts the terminal; with a certificate, as a TLS server that accepts again after a
+        /// handshake the terminal broke off (it reconnects once the user trusts the certificate).
+        /// </summary>
+        public void Accept(int timeoutMs = 10000, X509Certificate2 certificate = null)
         {
-            var accept = _listener.AcceptTcpClientAsync();
-            if (!accept.Wait(timeoutMs))
+            while (true)
             {
-                throw new TimeoutException("The terminal did not connect");
+                var accept = _listener.AcceptTcpClientAsync();
+                if (!accept.Wait(timeoutMs))
+                {
+                    throw new TimeoutException("The terminal did not connect");
+                }
+                _client = accept.Result;
+                if (certificate == null)
+                {
+                    _stream = _client.GetStream();
+                    break;
+                }
+                var tls = new SslStream(_client.GetStream());
+                try
+                {
+                    tls.AuthenticateAsServer(certificate);
+                    _stream = tls;
+                    break;
+                }
+                catch (Exception e) when (e is AuthenticationException || e is System.IO.IOException)
+                {
+                    HandshakesRefused++;
+                    _client.Close();
+                }
             }
-            _client = accept.Result;
-            _stream = _client.GetStream();
             new Thread(ReadLoop) { IsBackground = true }.Start();
         }
+
+        public int HandshakesRefused { get; private set; }
 
         private void ReadLoop()
         {

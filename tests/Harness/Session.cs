@@ -19,15 +19,16 @@ namespace Evdenia.Tests.Harness
     {
         public const string SettingsKey = @"Software\Selvadex\Evdenia";
 
-        public LoopbackHost Host { get; } = new LoopbackHost();
+        public LoopbackHost Host { get; }
         public MainWindow Window { get; private set; }
 
         /// <summary>
         /// Opens the window; with connect set, fills in the connect dialog it shows at start and
         /// waits until the telnet offers have arrived.
         /// </summary>
-        public Session(bool connect = true, bool resetSettings = true)
+        public Session(bool connect = true, bool resetSettings = true, LoopbackHost host = null)
         {
+            Host = host ?? new LoopbackHost();
             if (resetSettings)
             {
                 Registry.CurrentUser.DeleteSubKeyTree(SettingsKey, false);
