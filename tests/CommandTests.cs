@@ -17,7 +17,6 @@ namespace Evdenia.Tests
     /// </summary>
     public class CommandTests
     {
-        private const string Reply = "\x1B#$%&";
 
         [Fact]
         public void CaptionCloseAndEscapeCommands()

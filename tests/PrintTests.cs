@@ -16,7 +16,6 @@ namespace Evdenia.Tests
     /// </summary>
     public class PrintTests
     {
-        private const string Reply = "\x1B#$%&";
         private static readonly string PdfFolder = Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "/root", "PDF");
 
         private static string[] Pdfs() => Directory.Exists(PdfFolder) ? Directory.GetFiles(PdfFolder, "*.pdf") : new string[0];

@@ -17,7 +17,6 @@ namespace Evdenia.Tests
     /// </summary>
     public class SystemTests : IDisposable
     {
-        private const string Reply = "\x1B#$%&";
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "evdenia-tests-" + Guid.NewGuid().ToString("N"));
 
         public SystemTests()

@@ -16,7 +16,6 @@ namespace Evdenia.Tests
     /// </summary>
     public class TransferTests : IDisposable
     {
-        private const string Reply = "\x1B#$%&";
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "evdenia-tests-" + Guid.NewGuid().ToString("N"));
         private readonly byte[] _file = Enumerable.Range(0, 10000).Select(i => (byte)(i * 7)).ToArray();
 

@@ -19,6 +19,11 @@ namespace Evdenia.Tests.Harness
     {
         public const string SettingsKey = @"Software\Selvadex\Evdenia";
 
+        /// <summary>
+        /// The prefix of the private commands and of the terminal's replies.
+        /// </summary>
+        public const string Reply = "\x1B#$%&";
+
         public LoopbackHost Host { get; }
         public MainWindow Window { get; private set; }
 
@@ -112,7 +117,7 @@ namespace Evdenia.Tests.Harness
         /// </summary>
         public void SendCommand(string name, params string[] fields)
         {
-            Host.Send("\x1B#$%&" + string.Join("#", new[] { name }.Concat(fields)) + "\n");
+            Host.Send(Reply + string.Join("#", new[] { name }.Concat(fields)) + "\n");
         }
 
         public static string B64(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
