@@ -91,7 +91,6 @@ namespace Evdenia.Tests.Harness
 
         public string Screen() => string.Join("\n", Enumerable.Range(0, Lines).Select(Line)).TrimEnd('\n');
 
-        private const string TerminalTypeReply = "\u00ff\u00fa\u0018\u0000DEC-VT100\u00ff\u00f0";
 
         /// <summary>
         /// Sends host output, then a telnet terminal-type request, and waits for its answer: the
@@ -124,9 +123,9 @@ namespace Evdenia.Tests.Harness
 
         public void Sync()
         {
-            var before = LoopbackHost.Count(Host.ReceivedText(LoopbackHost.Latin1), TerminalTypeReply);
+            var before = LoopbackHost.Count(Host.ReceivedText(), LoopbackHost.TelnetTypeReply);
             Host.Send(new byte[] { 255, 250, 24, 1, 255, 240 });
-            Host.WaitFor(TerminalTypeReply, encoding: LoopbackHost.Latin1, count: before + 1);
+            Host.WaitFor(LoopbackHost.TelnetTypeReply, count: before + 1);
         }
 
         /// <summary>
