@@ -201,7 +201,12 @@ namespace Evdenia.Tests
             {
                 port = session.Host.Port;
                 ConnectWithTls(session);
-                var accepting = System.Threading.Tasks.Task.Run(() => session.Host.Accept(30000, certificate));
+                // The host greets as soon as the handshake is done, before the terminal's telnet offers.
+                var accepting = System.Threading.Tasks.Task.Run(() =>
+                {
+                    session.Host.Accept(30000, certificate);
+                    session.Host.Send("over TLS");
+                });
                 var alert = UiThread.WaitForForm<CertificateAlertDialog>(30000);
                 UiThread.Run(() =>
                 {
@@ -212,7 +217,7 @@ namespace Evdenia.Tests
                 UiThread.PressButtonOn("CertificateAlertDialog", "Yes");
                 Assert.True(accepting.Wait(30000), "the terminal did not connect again");
                 session.Host.WaitFor(LoopbackHost.TelnetOffers, 30000, LoopbackHost.Latin1);
-                session.Show("over TLS");
+                session.Sync();
                 Assert.Equal("over TLS", session.Line(0));
                 Assert.Equal(1, session.Host.HandshakesRefused);
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Evdenia.Communication.Tcp;
 using Evdenia.Communication.Telnet;
 using Evdenia.Utils;
@@ -70,6 +71,10 @@ namespace Evdenia.Communication
         {
             _parsingAllowed = true;
             _telnetParser.ToConnectedState();
+            // Reading starts once Connect has returned and the window has reset its screen for
+            // the new connection; a first block already buffered (as after a TLS handshake) would
+            // otherwise be parsed at once and then wiped by that reset.
+            await Task.Yield();
             await TcpManager.ReadAsync();
         }
 
