@@ -857,7 +857,7 @@ namespace Evdenia
 		}
 
 		StatusLabelConnectionState.Image = ConfigManager.Tls ? Properties.Resources.timeline_lock_on_16x : null;
-		StatusLabelConnectionState.Text = Properties.Strings.Connecting + "...";
+		StatusLabelConnectionState.Text = string.Format(Properties.Strings.Connecting, ConfigManager.Server);
 
 		var remoteEndpoint = GeneralUtils.AddressPortToEndpoint(ConfigManager.Server, ConfigManager.Port);
 		if (remoteEndpoint == null)
@@ -886,7 +886,7 @@ namespace Evdenia
 
 	private void ToConnectedState()
 	{
-		StatusLabelConnectionState.Text = Properties.Strings.Connected;
+		StatusLabelConnectionState.Text = string.Format(Properties.Strings.Connected, ConfigManager.Server);
 
 		// A new connection always starts on a reset screen with a visible, blinking cursor, and
 		// with modifier flags cleared so a key held during connect does not stick.

@@ -121,7 +121,7 @@ namespace Evdenia.Tests
                 session.Host.WaitFor("\u00ff\u00fa\u0018\u0000DEC-VT100\u00ff\u00f0", encoding: LoopbackHost.Latin1);
                 UiThread.Run(() =>
                 {
-                    Assert.Equal("Connected to {0}", session.Window.StatusLabelConnectionState.Text);
+                    Assert.Equal("Connected to 127.0.0.1", session.Window.StatusLabelConnectionState.Text);
                     Assert.Equal("Server: 127.0.0.1:" + session.Host.Port, session.Window.StatusLabelAddressServer.Text);
                     Assert.True(session.Window.MenuItemDisconnect.Enabled);
                 });
