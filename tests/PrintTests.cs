@@ -73,7 +73,7 @@ namespace Evdenia.Tests
             {
                 session.Show("Print screen test\r\n  second line, indented\r\n\x1B[5;30Hcolumn thirty");
                 var before = Pdfs();
-                UiThread.Run(() => session.Window.MenuItemPrintScreen.PerformClick());
+                UiThread.Post(() => session.Window.MenuItemPrintScreen.PerformClick());
                 var text = WaitForPdfText(before);
                 Assert.Equal(new[] { "Print screen test", "second line, indented", "column thirty" },
                     text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0));

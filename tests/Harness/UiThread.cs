@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -32,9 +33,50 @@ namespace Evdenia.Tests.Harness
             Marshal = marshal;
         }
 
-        public static T Run<T>(Func<T> func) => (T)Marshal.Invoke(func);
+        /// <summary>
+        /// Runs the function on the window thread and returns its result or throws its exception;
+        /// a window thread still busy after a minute (say, in a message box that the function
+        /// opened) fails the test instead of stopping the run.
+        /// </summary>
+        public static T Run<T>(Func<T> func)
+        {
+            if (!Marshal.InvokeRequired)
+            {
+                return func();
+            }
+            var result = default(T);
+            Exception error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                Marshal.BeginInvoke((Action)(() =>
+                {
+                    try
+                    {
+                        result = func();
+                    }
+                    catch (Exception e)
+                    {
+                        error = e;
+                    }
+                    done.Set();
+                }));
+                if (!done.Wait(TimeSpan.FromMinutes(1)))
+                {
+                    throw new TimeoutException("The window thread is still busy");
+                }
+            }
+            if (error != null)
+            {
+                ExceptionDispatchInfo.Capture(error).Throw();
+            }
+            return result;
+        }
 
-        public static void Run(Action action) => Marshal.Invoke(action);
+        public static void Run(Action action) => Run(() =>
+        {
+            action();
+            return true;
+        });
 
         /// <summary>
         /// For actions that open a modal dialog: the call returns at once.
