@@ -175,7 +175,10 @@ namespace Evdenia.Tests
             }
         }
 
-        private static string Png(Color color, int width, int height)
+        /// <summary>
+        /// Drawn on the window thread: libgdiplus is not safe to use from two threads at once.
+        /// </summary>
+        private static string Png(Color color, int width, int height) => UiThread.Run(() =>
         {
             using (var bitmap = new Bitmap(width, height))
             using (var graphics = Graphics.FromImage(bitmap))
@@ -185,7 +188,7 @@ namespace Evdenia.Tests
                 bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
                 return Convert.ToBase64String(stream.ToArray());
             }
-        }
+        });
 
         [Fact]
         public void ToolbarAndUserToolbarButtons()

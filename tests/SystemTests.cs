@@ -153,9 +153,9 @@ namespace Evdenia.Tests
                 Assert.Equal(new[] { B64(Environment.GetEnvironmentVariable("HOME")) }, Ask(session, "INFO.ENV", B64("HOME")));
                 Assert.Equal(new[] { "" }, Ask(session, "INFO.ENV", B64("EVDENIA_NO_SUCH_VARIABLE")));
                 var printers = Ask(session, "INFO.PRINTERS");
-                var installed = PrinterSettings.InstalledPrinters.Cast<string>().ToList();
+                var installed = UiThread.Run(() => PrinterSettings.InstalledPrinters.Cast<string>().ToList());
                 Assert.Equal(installed, printers.Skip(1).Select(Decode));
-                Assert.Equal(installed.IndexOf(new PrinterSettings().PrinterName) + 1, int.Parse(printers[0]));
+                Assert.Equal(installed.IndexOf(UiThread.Run(() => new PrinterSettings().PrinterName)) + 1, int.Parse(printers[0]));
                 Assert.Equal(new[] { "1.0.0", "1000000" }, Ask(session, "INFO.VERSION"));
                 var folders = Ask(session, "INFO.FOLDERS").Select(Decode).ToArray();
                 Assert.Equal(Path.GetTempPath().TrimEnd('/') + "/", folders[1]);
