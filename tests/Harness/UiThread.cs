@@ -46,24 +46,23 @@ namespace Evdenia.Tests.Harness
             }
             var result = default(T);
             Exception error = null;
-            using (var done = new ManualResetEventSlim())
+            // Not disposed: after a timeout the function still sets it when it ends.
+            var done = new ManualResetEventSlim();
+            Marshal.BeginInvoke((Action)(() =>
             {
-                Marshal.BeginInvoke((Action)(() =>
+                try
                 {
-                    try
-                    {
-                        result = func();
-                    }
-                    catch (Exception e)
-                    {
-                        error = e;
-                    }
-                    done.Set();
-                }));
-                if (!done.Wait(TimeSpan.FromMinutes(1)))
-                {
-                    throw new TimeoutException("The window thread is still busy");
+                    result = func();
                 }
+                catch (Exception e)
+                {
+                    error = e;
+                }
+                done.Set();
+            }));
+            if (!done.Wait(TimeSpan.FromMinutes(1)))
+            {
+                throw new TimeoutException("The window thread is still busy");
             }
             if (error != null)
             {
