@@ -842,6 +842,7 @@ namespace Evdenia
 	{
 		_flickingCaption = s;
 		TimerBlickInfo.Enabled = _flickingCaption?.Length > 0;
+		if (!TimerBlickInfo.Enabled) Text = _caption;
 	}
 
 	private async void ServerConnect()

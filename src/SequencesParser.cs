@@ -279,6 +279,18 @@ namespace Evdenia
         private void ProcessEscapeChar(char ch)
         {
             _state = ParserState.Ground;
+            // Intermediate characters (0x20-0x2F, '#' only after another one) keep the sequence
+            // going until its final character; such a sequence is dropped as a whole.
+            if (ch >= 0x20 && ch <= 0x2F && (ch != '#' || _sequence.Length > 0))
+            {
+                _sequence.Append(ch);
+                _state = ParserState.Escape;
+                return;
+            }
+            if (_sequence.Length > 0)
+            {
+                return;
+            }
             switch (ch)
             {
                 case '[':

@@ -33,7 +33,11 @@ namespace Evdenia.Tests
                     Assert.Equal("Účetnictví – žluťoučký     Nová zpráva", session.Window.Text);
                 });
                 session.Command("TITLE.FLICK", "");
-                UiThread.Run(() => Assert.False(session.Window.TimerBlickInfo.Enabled));
+                UiThread.Run(() =>
+                {
+                    Assert.False(session.Window.TimerBlickInfo.Enabled);
+                    Assert.Equal("Účetnictví – žluťoučký", session.Window.Text);
+                });
 
                 session.Command("SYSTEM.ON");
                 session.Command("CLOSE.ALLOW", "1");

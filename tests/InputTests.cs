@@ -121,6 +121,7 @@ namespace Evdenia.Tests
                 {
                     Assert.Equal("Evdenia", about.LabelTitle.Text);
                     Assert.Equal("&Level 2-3 terminal", about.LabelSystem.Text);
+                    Assert.Equal("Evdenia terminal emulator\r\nVersion: 1.0.0", about.LabelVersion.Text);
                     about.ButtonOk.PerformClick();
                 });
                 UiThread.WaitUntil(() => !about.Visible, "the about dialog to close");

@@ -46,11 +46,18 @@ namespace Evdenia.Tests
             using (var session = new Session(connect: false))
             {
                 var dialog = UiThread.WaitForForm<ConnectDialog>();
-                UiThread.Run(() =>
+                UiThread.Post(() =>
                 {
                     dialog.TextBoxRemoteHost.Text = "127.0.0.1";
                     dialog.TextBoxRemotePort.Text = session.Host.Port.ToString();
                     Session.Field<CheckBox>(dialog, "CheckBoxTls").Checked = true;
+                    dialog.TextBoxConnectionName.Text = @"bad\name";
+                    dialog.ButtonSave.PerformClick();
+                });
+                UiThread.PressButtonOn("MessageBoxForm", "OK");
+                UiThread.Run(() =>
+                {
+                    Assert.Empty(ConfigManager.GetConnectionNames());
                     dialog.TextBoxConnectionName.Text = "office";
                     dialog.ButtonSave.PerformClick();
                     Assert.Equal("", dialog.TextBoxRemoteHost.Text);
@@ -89,8 +96,10 @@ namespace Evdenia.Tests
             using (var host = new LoopbackHost())
             {
                 var exe = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Evdenia.exe");
+                var ini = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Telnet.ini");
+                System.IO.File.WriteAllText(ini, "[PRIPOJENI]\nPort=" + host.Port + "\n");
                 using (var program = Process.Start(new ProcessStartInfo("mono",
-                           $"\"{exe}\" /S:127.0.0.1:{host.Port} /CP:UTF-8 /A:answer-42") { UseShellExecute = false }))
+                           $"\"{exe}\" /S:127.0.0.1 /CP:UTF-8 /A:answer-42") { UseShellExecute = false }))
                 {
                     try
                     {
@@ -103,6 +112,7 @@ namespace Evdenia.Tests
                     }
                     finally
                     {
+                        System.IO.File.Delete(ini);
                         if (!program.HasExited)
                         {
                             program.Kill();

@@ -154,7 +154,7 @@ namespace Evdenia.Tests
                 session.Show("7HQ");
                 Assert.Equal("      Q", session.Line(2));
 
-                session.Show("\x1B[1;1H\x1B[5q\x1BZ\x1B#$%&NO.SUCH#x\r\n\x1B#X\x1B[1:2;?H\x1B#$%&TITLE.NONE\nok");
+                session.Show("\x1B[1;1H\x1B[5q\x1BZ\x1B#$%&NO.SUCH#x\r\n\x1B#X\x1B(B\x1B)0\x1B%G\x1B[1:2;?H\x1B#$%&TITLE.NONE\nok");
                 Assert.Equal("ok", session.Line(0));
 
                 session.Parser.CurrentCodePage = EncodingUtils.CodePage.Utf8;

@@ -174,7 +174,7 @@ internal class FormAbout : Form
 	private void HandleFormAboutLoad(object eventSender, EventArgs eventArgs)
 	{
 		LabelTitle.Text = Strings.Evdenia;
-		LabelVersion.Text = Strings.Version + " " + Application.ProductVersion;
+		LabelVersion.Text = string.Format(Strings.Version, Application.ProductVersion);
 		TextBoxDescription.Text = "Example Soft Ltd." + Environment.NewLine + "Sample Street 12/34" + Environment.NewLine + "000 00 Sampletown";
 		LinkLabelWebsite.Text = Strings.HomePageSelvadex;
 		LabelSystem.Text = Strings.IsL3;

@@ -219,7 +219,7 @@ namespace Evdenia.Utils
             if (m.Success)
             {
                 server = m.Groups[1].Value;
-                port = StringUtils.StringToInt(m.Groups[3].Value);
+                if (m.Groups[3].Success) port = StringUtils.StringToInt(m.Groups[3].Value);
             }
             else
             {
@@ -228,7 +228,7 @@ namespace Evdenia.Utils
                 if (!m.Success) return;
 
                 server = m.Groups[1].Value;
-                port = StringUtils.StringToInt(m.Groups[3].Value);
+                if (m.Groups[3].Success) port = StringUtils.StringToInt(m.Groups[3].Value);
             }
         }
 

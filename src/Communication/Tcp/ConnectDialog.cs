@@ -135,7 +135,7 @@ internal partial class ConnectDialog : Form
 		{
 			// A backslash is rejected before anything is written, so no connection is saved under
 			// such a name.
-			MessageBox.Show(this, String.Format(System.Globalization.CultureInfo.InvariantCulture, Strings.NameCantContainCharacter, @"\"), Strings.UnallowedCharacter, MessageBoxButtons.OK, MessageBoxIcon.Information);
+			MessageBox.Show(this, String.Format(System.Globalization.CultureInfo.InvariantCulture, Strings.NameCantContainCharacter, TextBoxConnectionName.Text, @"\"), Strings.UnallowedCharacter, MessageBoxButtons.OK, MessageBoxIcon.Information);
 			return;
 		}
 		// check if name existing already
