@@ -3,6 +3,9 @@ using System.Diagnostics;
 using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using Evdenia.Communication.Tcp;
@@ -180,13 +183,13 @@ namespace Evdenia.Tests
             return new X509Certificate2(pfx, "test");
         }
 
-        private static void ConnectWithTls(Session session)
+        private static void ConnectWithTls(int port)
         {
             var dialog = UiThread.WaitForForm<ConnectDialog>();
             UiThread.Run(() =>
             {
                 dialog.TextBoxRemoteHost.Text = "127.0.0.1";
-                dialog.TextBoxRemotePort.Text = session.Host.Port.ToString();
+                dialog.TextBoxRemotePort.Text = port.ToString();
                 Field<CheckBox>(dialog, "CheckBoxTls").Checked = true;
                 dialog.ButtonOk.PerformClick();
             });
@@ -200,7 +203,7 @@ namespace Evdenia.Tests
             using (var session = new Session(connect: false))
             {
                 port = session.Host.Port;
-                ConnectWithTls(session);
+                ConnectWithTls(session.Host.Port);
                 // The host greets as soon as the handshake is done, before the terminal's telnet offers.
                 var accepting = System.Threading.Tasks.Task.Run(() =>
                 {
@@ -225,7 +228,7 @@ namespace Evdenia.Tests
             // The same host and port again: the remembered certificate is trusted without asking.
             using (var session = new Session(connect: false, resetSettings: false, host: new LoopbackHost(port)))
             {
-                ConnectWithTls(session);
+                ConnectWithTls(session.Host.Port);
                 session.Host.Accept(30000, certificate);
                 session.Host.WaitFor(LoopbackHost.TelnetOffers, 30000, LoopbackHost.Latin1);
                 Assert.Equal(0, session.Host.HandshakesRefused);
@@ -234,7 +237,7 @@ namespace Evdenia.Tests
             // Another port asks again; No leaves the terminal not connected.
             using (var session = new Session(connect: false, resetSettings: false))
             {
-                ConnectWithTls(session);
+                ConnectWithTls(session.Host.Port);
                 var accepting = System.Threading.Tasks.Task.Run(() => session.Host.Accept(5000, certificate));
                 UiThread.WaitForForm<CertificateAlertDialog>(30000);
                 UiThread.PressButtonOn("CertificateAlertDialog", "No");
@@ -242,6 +245,41 @@ namespace Evdenia.Tests
                 Assert.Throws<AggregateException>(() => accepting.Wait());
                 UiThread.Run(() => Assert.Equal("Not connected", session.Window.StatusLabelConnectionState.Text));
             }
+
+            // A host that answers the handshake retried after Yes with no TLS: not connected. Enter
+            // then connects once more, and that failed handshake is not retried.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var clients = new System.Collections.Generic.List<TcpClient>();
+            TcpClient Accept()
+            {
+                var accept = listener.AcceptTcpClientAsync();
+                Assert.True(accept.Wait(30000), "the terminal did not connect");
+                clients.Add(accept.Result);
+                return accept.Result;
+            }
+            void AnswerWithoutTls()
+            {
+                var stream = Accept().GetStream();
+                stream.Read(new byte[16384], 0, 16384);
+                var text = System.Text.Encoding.ASCII.GetBytes("no TLS here\r\n");
+                stream.Write(text, 0, text.Length);
+            }
+            using (var session = new Session(connect: false))
+            {
+                ConnectWithTls(((IPEndPoint)listener.LocalEndpoint).Port);
+                var first = Accept();
+                System.Threading.Tasks.Task.Run(() => Assert.ThrowsAny<Exception>(() => new SslStream(first.GetStream()).AuthenticateAsServer(certificate)));
+                UiThread.PressButtonOn("CertificateAlertDialog", "Yes");
+                AnswerWithoutTls();
+                UiThread.WaitUntil(() => session.Window.StatusLabelConnectionState.Text == "Not connected", "not connected", 30000);
+                session.Press(Keys.Enter, '\r');
+                AnswerWithoutTls();
+                UiThread.WaitUntil(() => session.Window.StatusLabelConnectionState.Text == "Not connected", "not connected again", 30000);
+                Assert.False(listener.Pending());
+            }
+            clients.ForEach(c => c.Close());
+            listener.Stop();
         }
     }
 }

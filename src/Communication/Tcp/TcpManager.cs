@@ -61,8 +61,8 @@ namespace Evdenia.Communication.Tcp
 
         private bool _disconnectedByClient;
         /// <summary>
-        /// Set by the certificate dialog; SetupSsl reads it after a failed handshake to decide
-        /// whether to reconnect and retry.
+        /// Cleared when SetupSsl starts and set by the certificate dialog; SetupSsl reads it after
+        /// a failed handshake to decide whether to reconnect and retry.
         /// </summary>
         private bool _userAllowedConnection;
 
@@ -129,6 +129,11 @@ namespace Evdenia.Communication.Tcp
                 _client?.Dispose();
                 return false;
             }
+            catch (AuthenticationException) // Can be triggered by the retried handshake in SetupSsl()
+            {
+                _client?.Dispose();
+                return false;
+            }
 
             // Raised only on success; the failure paths return false without any event.
             ConnectDone?.Invoke();
@@ -191,6 +196,7 @@ namespace Evdenia.Communication.Tcp
         // Returns new SSL stream on success, null otherwise
         private async Task<Stream> SetupSsl(Stream insecureStream, string serverName)
         {
+            _userAllowedConnection = false;
             var sslStream = new SslStream(insecureStream, false, ValidateServerCertificate, null);
             // Kept before the first stream is closed, since closing it also closes the socket that
             // the retry must reconnect to.
@@ -223,8 +229,8 @@ namespace Evdenia.Communication.Tcp
                         break;
                 }
                 sslStream = new SslStream(_client.GetStream(), false, ValidateServerCertificate, null);
-                // A second AuthenticationException is not caught here and propagates to Connect,
-                // which does not catch that type.
+                // A second AuthenticationException propagates to Connect, which disposes the new
+                // client and returns false.
                 await sslStream.AuthenticateAsClientAsync(serverName);
 
                 return sslStream;
