@@ -1344,9 +1344,9 @@ namespace Evdenia
 
         public void FlipCursor()
         {
-            _cursorPositionX = _cursorPositionX >= _columns ? _columns - 1 : _cursorPositionX;
+            var cursorX = _cursorPositionX >= _columns ? _columns - 1 : _cursorPositionX;
             _cursorVisible = !_cursorVisible;
-            InvalidateCells(new Point(_cursorPositionX, _cursorPositionY), new Point(_cursorPositionX, _cursorPositionY));
+            InvalidateCells(new Point(cursorX, _cursorPositionY), new Point(cursorX, _cursorPositionY));
         }
 
         public void SetCursorTimer(bool enabled)

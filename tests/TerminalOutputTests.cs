@@ -96,6 +96,9 @@ namespace Evdenia.Tests
                 Assert.Equal(new string(' ', 78) + "ad", session.Line(2));
                 Assert.Equal(new string(' ', 78) + "ab", session.Line(4));
                 Assert.Equal("cd", session.Line(5));
+                session.Show("\x1B[7;79Hab");
+                session.Show("cd");
+                Assert.Equal("cd", session.Line(7));
 
                 session.Show("\x1B[8;1Hxyz\x1B[4h\x1B[8;1HQ\x1B[4l\x1B[8;1HR");
                 Assert.Equal("Rxyz", session.Line(7));
