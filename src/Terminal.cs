@@ -1913,13 +1913,13 @@ namespace Evdenia
             switch (type)
             {
                 case "TEXT":
-                    areasToCheck = _dropAreasTxt;
+                    areasToCheck = _dropAreasTxt ?? Enumerable.Empty<Rectangle>();
                     break;
                 case "FILE":
-                    areasToCheck = _dropAreasFile;
+                    areasToCheck = _dropAreasFile ?? Enumerable.Empty<Rectangle>();
                     break;
                 case "":
-                    areasToCheck = _dropAreasTxt.Concat(_dropAreasFile);
+                    areasToCheck = (_dropAreasTxt ?? Enumerable.Empty<Rectangle>()).Concat(_dropAreasFile ?? Enumerable.Empty<Rectangle>());
                     break;
                 default:
                     throw new NotImplementedException();
@@ -1938,7 +1938,7 @@ namespace Evdenia
         public void PixelCoordinatesToCellCoordinates(int x, int y, out int xCell, out int yCell)
         {
             xCell = 1;
-            for (var i = _columns; i >= 0; i--)
+            for (var i = _columns - 1; i >= 0; i--)
             {
                 if (x > _columnsOffsets[i])
                 {
@@ -1948,7 +1948,7 @@ namespace Evdenia
             }
             
             yCell = 1;
-            for (var i = _lines; i >= 0; i--)
+            for (var i = _lines - 1; i >= 0; i--)
             {
                 if (y > _linesOffsets[i])
                 {

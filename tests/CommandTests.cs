@@ -81,6 +81,12 @@ namespace Evdenia.Tests
                 UiThread.Run(() => Session.Invoke(session.Window.PictureBoxTerminal, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 10, 10, -120)));
                 UiThread.Run(() => session.Window.MenuItemPaste.PerformClick());
                 Assert.Equal("\x1B\x1B 005003\x1B\x1B.001001\x1B(V", session.Host.WaitFor("\x1B(V"));
+                session.Host.Clear();
+                var pastLastCell = UiThread.Run(() => new Point(session.Window.PictureBoxTerminal.Width + 1, session.Window.PictureBoxTerminal.Height + 1));
+                Mouse("OnMouseDown", MouseButtons.Left, pastLastCell);
+                Mouse("OnMouseClick", MouseButtons.Left, pastLastCell);
+                UiThread.Run(() => session.Window.MenuItemPaste.PerformClick());
+                Assert.Equal("\x1B\x1B 080025\x1B(V", session.Host.WaitFor("\x1B(V"));
 
                 session.Command("SYSTEM.OFF");
                 UiThread.Run(() => Assert.False(session.Window.ToolStripButtonEsc.Enabled));
@@ -317,6 +323,11 @@ namespace Evdenia.Tests
 
                 session.Command("DROP.DISABLE");
                 UiThread.Run(() => Assert.False(session.Window.AllowDrop));
+
+                session.Command("DROP.ALLOW", "FILE,20,1,5,5");
+                var textWithFileAreasOnly = Drag("žluť", DataFormats.UnicodeText, 2, 2);
+                UiThread.Run(() => Session.Invoke(session.Window, "OnDragOver", textWithFileAreasOnly));
+                Assert.Equal(DragDropEffects.None, textWithFileAreasOnly.Effect);
             }
         }
 
