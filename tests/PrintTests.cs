@@ -85,7 +85,7 @@ namespace Evdenia.Tests
         {
             using (var session = new Session())
             {
-                session.Command("PRINT.INIT", "", "", "", "", "", "", "", "", "", "");
+                session.Command("PRINT.INIT", "", "", "", "", "", "", "", "H", "", "");
                 session.Host.WaitFor(Reply + "ok\r\n");
                 var before = Pdfs();
                 var png = Convert.FromBase64String(

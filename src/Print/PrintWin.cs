@@ -237,28 +237,28 @@ namespace Evdenia.Print
                     PrintDocument.DefaultPageSettings.PrinterResolution = PrintDocument.
                         PrinterSettings.PrinterResolutions.
                         Cast<PrinterResolution>().
-                        First(pr => pr.Kind == PrinterResolutionKind.High);
+                        FirstOrDefault(pr => pr.Kind == PrinterResolutionKind.High) ?? PrintDocument.DefaultPageSettings.PrinterResolution;
                 }
                 else if (StringUtils.Equals(_printSettings.Quality, "M"))
                 {
                     PrintDocument.DefaultPageSettings.PrinterResolution = PrintDocument.
                         PrinterSettings.PrinterResolutions.
                         Cast<PrinterResolution>().
-                        First(pr => pr.Kind == PrinterResolutionKind.Medium);
+                        FirstOrDefault(pr => pr.Kind == PrinterResolutionKind.Medium) ?? PrintDocument.DefaultPageSettings.PrinterResolution;
                 }
                 else if (StringUtils.Equals(_printSettings.Quality, "L"))
                 {
                     PrintDocument.DefaultPageSettings.PrinterResolution = PrintDocument.
                         PrinterSettings.PrinterResolutions.
                         Cast<PrinterResolution>().
-                        First(pr => pr.Kind == PrinterResolutionKind.Low);
+                        FirstOrDefault(pr => pr.Kind == PrinterResolutionKind.Low) ?? PrintDocument.DefaultPageSettings.PrinterResolution;
                 }
                 else if (StringUtils.Equals(_printSettings.Quality, "D"))
                 {
                     PrintDocument.DefaultPageSettings.PrinterResolution = PrintDocument.
                         PrinterSettings.PrinterResolutions.
                         Cast<PrinterResolution>().
-                        First(pr => pr.Kind == PrinterResolutionKind.Draft);
+                        FirstOrDefault(pr => pr.Kind == PrinterResolutionKind.Draft) ?? PrintDocument.DefaultPageSettings.PrinterResolution;
                 }
             }
 
@@ -838,6 +838,7 @@ namespace Evdenia.Print
             using (var ms = new MemoryStream())
             {
                 ms.Write(bytes, 0, bytes.Length);
+                ms.Position = 0;
                 using (var img = Image.FromStream(ms) as Bitmap)
                 {
                     if (img == null)
