@@ -1365,8 +1365,9 @@ namespace Evdenia
 			try
 			{
 			    using (var ms = new MemoryStream(Convert.FromBase64String(parameters[2])))
+			    using (var image = Image.FromStream(ms))
 			    {
-                    img = Image.FromStream(ms);
+                    img = new Bitmap(image);
 			    }
 			}
 			catch (Exception)

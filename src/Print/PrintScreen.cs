@@ -51,17 +51,22 @@ namespace Evdenia.Print
             CurrentFgColor = DefaultFgColor;
             PrinterDpi.X = dpiX;
             PrinterDpi.Y = dpiY;
+            // The page is drawn from the corner of the printable area, so that area is what fits; a
+            // printer that reports none (as under Mono) gives the whole paper.
+            var printableArea = PrintDocument.DefaultPageSettings.PrintableArea;
+            var paperSize = PrintDocument.DefaultPageSettings.PaperSize;
+            var areaSize = printableArea.IsEmpty ? new SizeF(paperSize.Width, paperSize.Height) : printableArea.Size;
             if (PrintDocument.DefaultPageSettings.Landscape)
             {
-                // PaperSize is in hundredths of an inch, and landscape swaps width and height. For
+                // The area is in hundredths of an inch, and landscape swaps width and height. For
                 // example, 850 at 600 dpi gives 8.5 in, which is 5100 px.
-                PrintAreaSize.X = MathUtils.InchesToPixelsFloor(PrintDocument.DefaultPageSettings.PaperSize.Height / 100.0, PrinterDpi.X);
-                PrintAreaSize.Y = MathUtils.InchesToPixelsFloor(PrintDocument.DefaultPageSettings.PaperSize.Width / 100.0, PrinterDpi.Y);
+                PrintAreaSize.X = MathUtils.InchesToPixelsFloor(areaSize.Height / 100.0, PrinterDpi.X);
+                PrintAreaSize.Y = MathUtils.InchesToPixelsFloor(areaSize.Width / 100.0, PrinterDpi.Y);
             }
             else
             {
-                PrintAreaSize.X = MathUtils.InchesToPixelsFloor(PrintDocument.DefaultPageSettings.PaperSize.Width / 100.0, PrinterDpi.X);
-                PrintAreaSize.Y = MathUtils.InchesToPixelsFloor(PrintDocument.DefaultPageSettings.PaperSize.Height / 100.0, PrinterDpi.Y);
+                PrintAreaSize.X = MathUtils.InchesToPixelsFloor(areaSize.Width / 100.0, PrinterDpi.X);
+                PrintAreaSize.Y = MathUtils.InchesToPixelsFloor(areaSize.Height / 100.0, PrinterDpi.Y);
             }
             // Pica is 10 characters per inch and lines are 6 per inch, so 600 dpi gives 60 px per
             // character and 100 px per line.

@@ -18,8 +18,6 @@ namespace Evdenia.Utils
                 {
                     using (var image = Image.FromStream(imgMemoryStream))
                     {
-                        imgMemoryStream.Dispose();
-
                         var ratio = (double)image.Width / targetWidth >
                                         (double)image.Height / targetHeight
                             ? (double)image.Width / targetWidth
@@ -34,6 +32,8 @@ namespace Evdenia.Utils
                                 MathUtils.IntRound((targetHeight - imageHeight) / 2.0),
                                 imageWidth,
                                 imageHeight));
+
+                        imgMemoryStream.Dispose();
                     }
                 }
                 catch (System.ArgumentException)

@@ -48,7 +48,7 @@ namespace Evdenia.Utils
 
         public static Form GetMainForm()
         {
-            return (from Form form in Application.OpenForms where form.Name == MainFormName select form).First();
+            return (from Form form in Application.OpenForms where form.Name == MainFormName select form).FirstOrDefault();
         }
 
         public static bool ShowSecurityAlertDialog(bool critical, string host, X509Certificate2 certificate,
