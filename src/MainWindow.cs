@@ -315,7 +315,7 @@ namespace Evdenia
 
 	public void SendCharAndTerminalSize()
 	{
-		var g = CreateGraphics();
+		using var g = CreateGraphics();
 
 		var stringFormat = StringFormat.GenericTypographic;
 

@@ -1255,6 +1255,7 @@ namespace Evdenia
                         charSize = charSizeNew;
                         if (outputCell.FontStyle != fontStyle)
                         {
+                            currFont.Dispose();
                             currFont = GetFont(outputCell.FontStyle);
                             fontStyle = outputCell.FontStyle;
                         }
@@ -1274,6 +1275,8 @@ namespace Evdenia
 
                 mystring.Clear();
             }
+
+            currFont.Dispose();
         }
 
         public void DrawCursor(int left, int right, int top, int height, Color color, Graphics graphics)

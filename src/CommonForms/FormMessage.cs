@@ -239,8 +239,8 @@ namespace Evdenia.CommonForms
             MessageBodyLabel.Text = "";
             for (int i = 0; i < messageText.Count; i++)
             {
-                // Stops once the index exceeds MaxLines, so indices 0 through MaxLines are shown.
-                if (i > MaxLines)
+                // Stops once the index reaches MaxLines, so at most MaxLines lines are shown.
+                if (i >= MaxLines)
                     break;
 
                 string text = messageText[i];

@@ -117,7 +117,7 @@ namespace Evdenia.Print
             for (int i = 0; i < _terminalCells.Length; ++i)
             {
                 Terminal.OutputCell actualCell = _terminalCells[i];
-                StringFormat stFormat = StringFormat.GenericTypographic;
+                using StringFormat stFormat = StringFormat.GenericTypographic;
                 using var font = new Font(PrintFontName, CurrentCharSize.Y, actualCell.FontStyle, GraphicsUnit.Point);
                 // The measured width of the reference character gives the natural glyph width used
                 // to compute the horizontal scale factor.

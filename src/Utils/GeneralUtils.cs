@@ -81,6 +81,7 @@ namespace Evdenia.Utils
                 process.Start();
                 dotnetVersion = process.StandardOutput.ReadLine();
                 process.WaitForExit();
+                process.Dispose();
 
                 if (string.IsNullOrEmpty(dotnetVersion))
                 {
@@ -95,6 +96,7 @@ namespace Evdenia.Utils
                 process.Start();
                 runtimeVariants = process.StandardOutput.ReadToEnd().Trim();
                 process.WaitForExit();
+                process.Dispose();
 
             }
             catch (Exception)
@@ -138,7 +140,7 @@ namespace Evdenia.Utils
             var arguments = server == null ? "" : $"/S:{server}:{port}";
             arguments += tls ? " /TLS" : "";
             arguments += id == null ? "" : " /ID:" + id;
-            arguments += codePage == null ? "" : " /CP:" + codePage;
+            arguments += string.IsNullOrEmpty(codePage) ? "" : " /CP:" + codePage;
             arguments += multiInstance ? " /M" : "";
             return RunProgram(WindowsFormsUtils.GetExecutablePath(), arguments);
         }

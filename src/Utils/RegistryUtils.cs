@@ -27,7 +27,7 @@ namespace Evdenia.Utils
 
         public static string[] GetRegistrySubKeyNames(string key)
         {
-            var registryKey = Registry.CurrentUser.OpenSubKey(key);
+            using var registryKey = Registry.CurrentUser.OpenSubKey(key);
 
             return registryKey != null ? registryKey.GetSubKeyNames() : Array.Empty<string>();
         }
