@@ -269,7 +269,8 @@ namespace Evdenia.Tests
             {
                 ConnectWithTls(((IPEndPoint)listener.LocalEndpoint).Port);
                 var first = Accept();
-                System.Threading.Tasks.Task.Run(() => Assert.ThrowsAny<Exception>(() => new SslStream(first.GetStream()).AuthenticateAsServer(certificate)));
+                // The terminal breaks this handshake off once the user has answered.
+                _ = System.Threading.Tasks.Task.Run(() => new SslStream(first.GetStream()).AuthenticateAsServer(certificate));
                 UiThread.PressButtonOn("CertificateAlertDialog", "Yes");
                 AnswerWithoutTls();
                 UiThread.WaitUntil(() => session.Window.StatusLabelConnectionState.Text == "Not connected", "not connected", 30000);
