@@ -1073,10 +1073,10 @@ namespace Evdenia
 
 			// At most 32000 characters are pasted. Tab becomes "  |  ", CR becomes CRLF, and other
 			// control characters, including LF, are dropped.
-			var lenght = clipboardTxt.Length > 32000 ? 32000 : clipboardTxt.Length;
+			var length = clipboardTxt.Length > ClipboardUtils.MaxPasteLength ? ClipboardUtils.MaxPasteLength : clipboardTxt.Length;
 
 			WaitCursorOn();
-			for (var i = 0; i < lenght; i++)
+			for (var i = 0; i < length; i++)
 			{
 				{
 					response +=

@@ -167,10 +167,10 @@ namespace Evdenia.Configuration
 
 		private void DetectInstanceType()
 		{
-			List<string> list = Environment.GetCommandLineArgs().Skip(1).ToList();
+			List<string> arguments = Environment.GetCommandLineArgs().Skip(1).ToList();
 			// Any argument starting with "/ID:" marks this process as a secondary (Thread)
 			// instance; without one it is Main.
-			CurrentInstanceType = ((!list.Exists((string argument) => StringUtils.StartsWith(argument, "/ID:"))) ? InstanceType.Main : InstanceType.Thread);
+			CurrentInstanceType = !arguments.Exists(argument => StringUtils.StartsWith(argument, CliConstants.CacheProcId + ":")) ? InstanceType.Main : InstanceType.Thread;
 		}
 
 		public void SetDefaults()
@@ -198,21 +198,20 @@ namespace Evdenia.Configuration
 				{
 					X = 20,
 					Y = 20,
-					Width = ((workingArea.Width - 40 > 600) ? (workingArea.Width - 40) : 600),
-					Height = ((workingArea.Height - 40 > 400) ? (workingArea.Height - 40) : 400),
+					Width = ((workingArea.Width - 40 > MinWidthPixel) ? (workingArea.Width - 40) : MinWidthPixel),
+					Height = ((workingArea.Height - 40 > MinHeightPixel) ? (workingArea.Height - 40) : MinHeightPixel),
 					State = CustomWindowState.Normal
 				};
 			}
 			else
 			{
-				// Main instance starts maximized; 600x400 is the size used when it is later
-				// restored.
+				// Main instance starts maximized; the minimum size is used when it is later restored.
 				WindowState = new WindowStatePosition
 				{
 					X = 0,
 					Y = 0,
-					Width = 600,
-					Height = 400,
+					Width = MinWidthPixel,
+					Height = MinHeightPixel,
 					State = CustomWindowState.Maximized
 				};
 			}
@@ -244,16 +243,15 @@ namespace Evdenia.Configuration
 			}
 			if (registryLoader.WindowPosition != null)
 			{
-				// The window position is read with the same 600x400 minimum as MinWidthPixel and
-				// MinHeightPixel.
-				WindowState = StringToWindowPosition(registryLoader.WindowPosition, 600, 400);
+				// The window position is read with the minimum size.
+				WindowState = StringToWindowPosition(registryLoader.WindowPosition, MinWidthPixel, MinHeightPixel);
 			}
 		}
 
 		public void LoadIni()
 		{
 			IniParser iniParser = new IniParser();
-			string path = System.IO.Path.Combine(WindowsFormsUtils.GetStartupPath(), "Telnet.ini");
+			string path = System.IO.Path.Combine(WindowsFormsUtils.GetStartupPath(), IniConstants.AppIni);
 			if (!System.IO.File.Exists(path))
 			{
 				return;
@@ -311,20 +309,20 @@ namespace Evdenia.Configuration
 			}
 			if (cliParser.ServerPort != null)
 			{
-				string text = Server;
-				int num = Port;
+				string server = Server;
+				int port = Port;
 				// Starts from the current server and port so the parser can keep whichever part
 				// the argument leaves out.
-				GeneralUtils.StringToServerPort(cliParser.ServerPort, ref text, ref num);
-				Server = text;
-				Port = num;
+				GeneralUtils.StringToServerPort(cliParser.ServerPort, ref server, ref port);
+				Server = server;
+				Port = port;
 				// When a server is given on the command line, TLS is off unless also requested
 				// there, overriding the ini value.
 				Tls = cliParser.Tls.HasValue && cliParser.Tls.Value;
 			}
 			if (cliParser.WindowPosition != null)
 			{
-				WindowState = StringToWindowPosition(cliParser.WindowPosition, 600, 400);
+				WindowState = StringToWindowPosition(cliParser.WindowPosition, MinWidthPixel, MinHeightPixel);
 			}
 			if (cliParser.Answerback != null)
 			{
@@ -353,10 +351,10 @@ namespace Evdenia.Configuration
 			switch (CurrentInstanceType)
 			{
 			case InstanceType.Main:
-				RegistryUtils.SetRegistryValue("HKEY_CURRENT_USER\\Software\\Selvadex\\Evdenia", "StartPosition", s, RegistryValueKind.String);
+				RegistryUtils.SetRegistryValue(RegistryConstants.RegBasePath, RegistryConstants.RegKeyStartPosition, s, RegistryValueKind.String);
 				break;
 			case InstanceType.Thread:
-				RegistryUtils.SetRegistryValue("HKEY_CURRENT_USER\\Software\\Selvadex\\Evdenia", "ThreadStartPosition", s, RegistryValueKind.String);
+				RegistryUtils.SetRegistryValue(RegistryConstants.RegBasePath, RegistryConstants.RegKeyThreadStartPosition, s, RegistryValueKind.String);
 				break;
 			default:
 				throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, Strings.VariableHasInvalidValue, "instanceType"));
@@ -368,7 +366,7 @@ namespace Evdenia.Configuration
 
 		private static void SaveDocumentsDir(string documentsDir)
 		{
-			RegistryUtils.SetRegistryValue("HKEY_CURRENT_USER\\Software\\Selvadex\\Evdenia", "Documents", documentsDir, RegistryValueKind.String);
+			RegistryUtils.SetRegistryValue(RegistryConstants.RegBasePath, RegistryConstants.RegKeyDocuments, documentsDir, RegistryValueKind.String);
 		}
 
 		/// <summary>
@@ -390,48 +388,48 @@ namespace Evdenia.Configuration
 			{
 				viewOptions |= ViewOptions.ShowConnectDialog;
 			}
-			RegistryUtils.SetRegistryValue("HKEY_CURRENT_USER\\Software\\Selvadex\\Evdenia", "Flag", viewOptions, RegistryValueKind.DWord);
+			RegistryUtils.SetRegistryValue(RegistryConstants.RegBasePath, RegistryConstants.RegKeyFlag, viewOptions, RegistryValueKind.DWord);
 		}
 
 		public static void SaveConnection(string connectionName, string host, string port, bool tls)
 		{
-			RegistryUtils.SetRegistryValue("HKEY_CURRENT_USER\\Software\\Selvadex\\Evdenia\\Pripojeni\\" + connectionName, "Server", host, RegistryValueKind.String);
-			RegistryUtils.SetRegistryValue("HKEY_CURRENT_USER\\Software\\Selvadex\\Evdenia\\Pripojeni\\" + connectionName, "Port", port, RegistryValueKind.String);
-			RegistryUtils.SetRegistryValue("HKEY_CURRENT_USER\\Software\\Selvadex\\Evdenia\\Pripojeni\\" + connectionName, "Tls", tls ? "True" : "False", RegistryValueKind.String);
+			RegistryUtils.SetRegistryValue(RegistryConstants.RegBasePath + "\\" + RegistryConstants.RegKeyConnection + "\\" + connectionName, RegistryConstants.RegKeyServer, host, RegistryValueKind.String);
+			RegistryUtils.SetRegistryValue(RegistryConstants.RegBasePath + "\\" + RegistryConstants.RegKeyConnection + "\\" + connectionName, RegistryConstants.RegKeyPort, port, RegistryValueKind.String);
+			RegistryUtils.SetRegistryValue(RegistryConstants.RegBasePath + "\\" + RegistryConstants.RegKeyConnection + "\\" + connectionName, RegistryConstants.RegKeyTls, tls ? "True" : "False", RegistryValueKind.String);
 		}
 
 		private static void SaveFontName(string fontName)
 		{
-			RegistryUtils.SetRegistryValue("HKEY_CURRENT_USER\\Software\\Selvadex\\Evdenia", "Font", fontName, RegistryValueKind.String);
+			RegistryUtils.SetRegistryValue(RegistryConstants.RegBasePath, RegistryConstants.RegKeyFont, fontName, RegistryValueKind.String);
 		}
 
 		public static string[] GetConnectionNames()
 		{
 			// Takes a path without the hive prefix, unlike the value accessors that use the full
 			// HKEY_CURRENT_USER path.
-			return RegistryUtils.GetRegistrySubKeyNames("Software\\Selvadex\\Evdenia\\Pripojeni");
+			return RegistryUtils.GetRegistrySubKeyNames(RegistryConstants.RegPathEvdenia + "\\" + RegistryConstants.RegKeyConnection);
 		}
 
 		public static string GetServerOfConnection(string connectionName)
 		{
-			return RegistryUtils.GetRegistryValue("HKEY_CURRENT_USER\\Software\\Selvadex\\Evdenia\\Pripojeni\\" + connectionName, "Server", "");
+			return RegistryUtils.GetRegistryValue(RegistryConstants.RegBasePath + "\\" + RegistryConstants.RegKeyConnection + "\\" + connectionName, RegistryConstants.RegKeyServer, "");
 		}
 
 		public static string GetPortOfConnection(string connectionName)
 		{
-			return RegistryUtils.GetRegistryValue("HKEY_CURRENT_USER\\Software\\Selvadex\\Evdenia\\Pripojeni\\" + connectionName, "Port", "");
+			return RegistryUtils.GetRegistryValue(RegistryConstants.RegBasePath + "\\" + RegistryConstants.RegKeyConnection + "\\" + connectionName, RegistryConstants.RegKeyPort, "");
 		}
 
 		public static bool GetTlsOfConnection(string connectionName)
 		{
 			// Only the exact string "True" counts as enabled; a missing value falls back to
 			// "False".
-			return StringUtils.Equals(RegistryUtils.GetRegistryValue("HKEY_CURRENT_USER\\Software\\Selvadex\\Evdenia\\Pripojeni\\" + connectionName, "Tls", "False"), "True");
+			return StringUtils.Equals(RegistryUtils.GetRegistryValue(RegistryConstants.RegBasePath + "\\" + RegistryConstants.RegKeyConnection + "\\" + connectionName, RegistryConstants.RegKeyTls, "False"), "True");
 		}
 
 		public static void DeleteConnection(string connectionName)
 		{
-			RegistryUtils.DeleteRegistrySubKey("Software\\Selvadex\\Evdenia\\Pripojeni\\" + connectionName);
+			RegistryUtils.DeleteRegistrySubKey(RegistryConstants.RegPathEvdenia + "\\" + RegistryConstants.RegKeyConnection + "\\" + connectionName);
 		}
 
 		/// <summary>
@@ -440,31 +438,31 @@ namespace Evdenia.Configuration
 		/// </summary>
 		public static WindowStatePosition StringToWindowPosition(string value, int minWidth, int minHeight)
 		{
-			WindowStatePosition result = default(WindowStatePosition);
+			WindowStatePosition result = default;
 			if (value == "Max")
 			{
 				result.State = CustomWindowState.Maximized;
 				return result;
 			}
-			string[] array = value.Split(new char[1] { ',' });
-			if (array.Length != 4)
+			string[] parts = value.Split(',');
+			if (parts.Length != 4)
 			{
 				return result;
 			}
-			int intNumber = StringUtils.StringToInt(array[0]);
-			int intNumber2 = StringUtils.StringToInt(array[1]);
-			int intNumber3 = StringUtils.StringToInt(array[2]);
-			int intNumber4 = StringUtils.StringToInt(array[3]);
-			if (intNumber3 <= 0 || intNumber4 <= 0)
+			int left = StringUtils.StringToInt(parts[0]);
+			int top = StringUtils.StringToInt(parts[1]);
+			int width = StringUtils.StringToInt(parts[2]);
+			int height = StringUtils.StringToInt(parts[3]);
+			if (width <= 0 || height <= 0)
 			{
 				return result;
 			}
-			result.X = intNumber;
-			result.Y = intNumber2;
+			result.X = left;
+			result.Y = top;
 			// Sizes below the minimum are raised to it; for example "0,0,300,900" with minimums
 			// 600x400 gives 600x900.
-			result.Width = ((intNumber3 < minWidth) ? minWidth : intNumber3);
-			result.Height = ((intNumber4 < minHeight) ? minHeight : intNumber4);
+			result.Width = ((width < minWidth) ? minWidth : width);
+			result.Height = ((height < minHeight) ? minHeight : height);
 			result.State = CustomWindowState.Normal;
 			return result;
 		}

@@ -344,7 +344,7 @@ namespace Evdenia.Print
             {
                 // The target width per column that makes exactly MinCharsPerLine columns span the
                 // print area.
-                var expectedCharWidth = (float)(PrintAreaSize.X / 78.0);
+                var expectedCharWidth = (float)(PrintAreaSize.X / (double)MinCharsPerLine);
                 var relExpectedCharWidth = expectedCharWidth / _picaCharWidth;
                 CurrentFontFlags.ExtraWidthScale = relExpectedCharWidth;
             }

@@ -9,6 +9,7 @@ using System.Runtime.InteropServices;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
+using Evdenia.Configuration.Registry;
 using Evdenia.Properties;
 using Evdenia.Utils;
 
@@ -172,7 +173,7 @@ namespace Evdenia.Communication.Tcp
 
             // A remembered hash is honoured only when every error is soft; with hard errors the
             // dialog is always shown.
-            if (!hasHardErrors && RegistryUtils.GetRegistryValue($@"HKEY_CURRENT_USER\Software\Selvadex\Evdenia\AllowedCertificates\{_host}|{_port}", "Hash", "") == certificate.GetCertHashString())
+            if (!hasHardErrors && RegistryUtils.GetRegistryValue($@"{RegistryConstants.RegBasePath}\{RegistryConstants.RegKeyCertificates}\{_host}|{_port}", RegistryConstants.RegNameCertHash, "") == certificate.GetCertHashString())
                 return true;
 
             using (var cert = new X509Certificate2(certificate))
@@ -184,7 +185,7 @@ namespace Evdenia.Communication.Tcp
 
                 // The hash is stored per host and port, so the same certificate on another port
                 // asks again.
-                RegistryUtils.SetRegistryValue($@"HKEY_CURRENT_USER\Software\Selvadex\Evdenia\AllowedCertificates\{_host}|{_port}", "Hash",
+                RegistryUtils.SetRegistryValue($@"{RegistryConstants.RegBasePath}\{RegistryConstants.RegKeyCertificates}\{_host}|{_port}", RegistryConstants.RegNameCertHash,
                     certificate.GetCertHashString(), Microsoft.Win32.RegistryValueKind.String);
             }            
             // Returns false even after the user agrees: this handshake fails, and SetupSsl

@@ -502,7 +502,7 @@ internal class TelnetParser
     private TelnetState IacSb(byte b)
     {
         // If IAC has been received
-        if (b == 255)
+        if (b == DataByte.IAC)
         {
             // The next byte is handed to Iac1. When it is SE, Iac1 reads the parameters collected
             // so far.

@@ -45,33 +45,33 @@ namespace Evdenia.Configuration.Cli
         {
             switch (par.ToUpperInvariant())
             {
-                case "/CP":
+                case CliConstants.CodePage:
                     CodePage = value;
                     break;
                 // Flag-only switches can only turn an option off (or TLS on); a missing switch
                 // leaves the property null.
-                case "/PN":
+                case CliConstants.Toolbar:
                     Toolbar = false;
                     break;
-                case "/SR":
+                case CliConstants.StatusBar:
                     StatusBar = false;
                     break;
-                case "/ME":
+                case CliConstants.Menu:
                     Menu = false;
                     break;
-                case "/P":
+                case CliConstants.WindowPosition:
                     WindowPosition = value;
                     break;
-                case "/S":
+                case CliConstants.ServerPort:
                     ServerPort = value;
                     break;
-                case "/A":
+                case CliConstants.Answerback:
                     Answerback = value;
                     break;
-                case "/ID":
+                case CliConstants.CacheProcId:
                     CacheProcId = value;
                     break;
-                case "/TLS":
+                case CliConstants.Tls:
                     Tls = true;
                     break;
             }
