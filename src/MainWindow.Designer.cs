@@ -57,9 +57,9 @@ namespace Evdenia
 		}
 
 		[DebuggerNonUserCode]
-		protected override void Dispose(bool Disposing)
+		protected override void Dispose(bool disposing)
 		{
-			if (Disposing)
+			if (disposing)
 			{
 				if (components != null)
 				{
@@ -70,7 +70,7 @@ namespace Evdenia
 					_sequencesParser.Dispose();
 				}
 			}
-			base.Dispose(Disposing);
+			base.Dispose(disposing);
 		}
 
 		public ToolStripMenuItem MenuItemConnect

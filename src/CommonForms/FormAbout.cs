@@ -48,9 +48,7 @@ internal class FormAbout : Form
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		set
 		{
-			_ = _TextBoxDescription;
 			_TextBoxDescription = value;
-			_ = _TextBoxDescription;
 		}
 	}
 
@@ -88,9 +86,7 @@ internal class FormAbout : Form
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		set
 		{
-			_ = _PictureBoxLogo;
 			_PictureBoxLogo = value;
-			_ = _PictureBoxLogo;
 		}
 	}
 
@@ -104,9 +100,7 @@ internal class FormAbout : Form
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		set
 		{
-			_ = _LabelSystem;
 			_LabelSystem = value;
-			_ = _LabelSystem;
 		}
 	}
 
@@ -120,9 +114,7 @@ internal class FormAbout : Form
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		set
 		{
-			_ = _LabelTitle;
 			_LabelTitle = value;
-			_ = _LabelTitle;
 		}
 	}
 
@@ -136,9 +128,7 @@ internal class FormAbout : Form
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		set
 		{
-			_ = _LabelVersion;
 			_LabelVersion = value;
-			_ = _LabelVersion;
 		}
 	}
 
@@ -156,12 +146,12 @@ internal class FormAbout : Form
 		{
 			if (_LinkLabelWebsite != null)
 			{
-				_LinkLabelWebsite.Click -= linkLabel1_Click;
+				_LinkLabelWebsite.Click -= HandleWebsiteLinkClick;
 			}
 			_LinkLabelWebsite = value;
 			if (_LinkLabelWebsite != null)
 			{
-				_LinkLabelWebsite.Click += linkLabel1_Click;
+				_LinkLabelWebsite.Click += HandleWebsiteLinkClick;
 			}
 		}
 	}
@@ -183,7 +173,7 @@ internal class FormAbout : Form
 		TextBoxDescription.Cursor = Cursors.Arrow;
 	}
 
-	private void linkLabel1_Click(object eventSender, EventArgs eventArgs)
+	private void HandleWebsiteLinkClick(object eventSender, EventArgs eventArgs)
 	{
 		// Process.Start with a URL hands it to the system's default handler, normally the browser.
 		Process.Start(Strings.HomePageSelvadexHttps);
@@ -197,15 +187,15 @@ internal class FormAbout : Form
 	}
 
 	[DebuggerNonUserCode]
-	protected override void Dispose(bool Disposing)
+	protected override void Dispose(bool disposing)
 	{
-		// Disposing is false when called from the finalizer; other managed objects must not be
+		// disposing is false when called from the finalizer; other managed objects must not be
 		// touched then.
-		if (Disposing && components != null)
+		if (disposing && components != null)
 		{
 			components.Dispose();
 		}
-		base.Dispose(Disposing);
+		base.Dispose(disposing);
 	}
 
 	[DebuggerStepThrough]
@@ -220,7 +210,7 @@ internal class FormAbout : Form
 		_LabelTitle = new Label();
 		_LabelVersion = new Label();
 		_LinkLabelWebsite = new LinkLabel();
-		_LinkLabelWebsite.Click += linkLabel1_Click;
+		_LinkLabelWebsite.Click += HandleWebsiteLinkClick;
 		panel1 = new Panel();
 		flowLayoutPanel1 = new FlowLayoutPanel();
 		flowLayoutPanel2 = new FlowLayoutPanel();

@@ -30,11 +30,11 @@ namespace Evdenia.CommonForms
         }
 
         [DebuggerNonUserCode]
-        protected override void Dispose(bool Disposing)
+        protected override void Dispose(bool disposing)
         {
-            if (Disposing && components != null)
+            if (disposing && components != null)
                 components.Dispose();
-            base.Dispose(Disposing);
+            base.Dispose(disposing);
         }
 
         public ImageList ImageListIcon
@@ -94,7 +94,7 @@ namespace Evdenia.CommonForms
         /// Tab makes the OK button the accept button, so Enter confirms after that; F12 always
         /// closes.
         /// </summary>
-        private void frmInfo_KeyDown(Object eventSender, KeyEventArgs eventArgs)
+        private void FormMessage_KeyDown(object eventSender, KeyEventArgs eventArgs)
         {
             Keys keyCode = eventArgs.KeyCode;
             if (keyCode != Keys.Tab)
@@ -111,7 +111,7 @@ namespace Evdenia.CommonForms
             }
         }
 
-        private void frmInfo_Paint(object eventSender, EventArgs eventArgs)
+        private void FormMessage_Paint(object eventSender, EventArgs eventArgs)
         {
         }
 
@@ -246,14 +246,11 @@ namespace Evdenia.CommonForms
                 string text = messageText[i];
                 if (text.Length > MaxCharsPerLine)
                 {
-                    var tmp = MessageBodyLabel;
-                    tmp.Text += text.Substring(0, MaxCharsPerLine) + Environment.NewLine;
-                    
+                    MessageBodyLabel.Text += text.Substring(0, MaxCharsPerLine) + Environment.NewLine;
                 }
                 else
                 {
-                    var tmp = MessageBodyLabel;
-                    tmp.Text += text + Environment.NewLine;
+                    MessageBodyLabel.Text += text + Environment.NewLine;
                 }
             }
         }
@@ -352,8 +349,8 @@ namespace Evdenia.CommonForms
             Name = "FormMessage";
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.CenterParent;
-            Paint += new PaintEventHandler(frmInfo_Paint);
-            KeyDown += new KeyEventHandler(frmInfo_KeyDown);
+            Paint += new PaintEventHandler(FormMessage_Paint);
+            KeyDown += new KeyEventHandler(FormMessage_KeyDown);
 
             ((ISupportInitialize)_IconPictureBox).EndInit();
             panel1.ResumeLayout(false);

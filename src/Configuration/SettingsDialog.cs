@@ -44,14 +44,14 @@ namespace Evdenia.Configuration
         }
 
         [DebuggerNonUserCode]
-        protected override void Dispose(bool Disposing)
+        protected override void Dispose(bool disposing)
         {
-            if (Disposing && components != null)
+            if (disposing && components != null)
             {
                 components.Dispose();
             }
 
-            base.Dispose(Disposing);
+            base.Dispose(disposing);
         }
 
         private void documentsBrowserButton_Click(object eventSender, EventArgs eventArgs)
@@ -90,7 +90,7 @@ namespace Evdenia.Configuration
             }
         }
 
-        private void frmOptions_Load(object eventSender, EventArgs eventArgs)
+        private void SettingsDialog_Load(object eventSender, EventArgs eventArgs)
         {
             // Pruning must come before FindStringExact, so a stored font that is not installed
             // yields index -1 and leaves nothing selected.
@@ -421,7 +421,7 @@ namespace Evdenia.Configuration
             MinimizeBox = false;
             Name = "SettingsDialog";
             ShowInTaskbar = false;
-            Load += frmOptions_Load;
+            Load += SettingsDialog_Load;
             _GroupBoxDocuments.ResumeLayout(false);
             _GroupBoxDocuments.PerformLayout();
             _GroupBoxAppearance.ResumeLayout(false);

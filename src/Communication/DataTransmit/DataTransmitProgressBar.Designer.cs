@@ -12,16 +12,16 @@ namespace Evdenia.Communication.DataTransmit
 
         //Form overrides dispose to clean up the component list.
         [System.Diagnostics.DebuggerNonUserCode()]
-        protected override void Dispose(bool Disposing)
+        protected override void Dispose(bool disposing)
         {
-            if (Disposing)
+            if (disposing)
             {
                 if (components is not null)
                 {
                     components.Dispose();
                 }
             }
-            base.Dispose(Disposing);
+            base.Dispose(disposing);
         }
 
         //Required by the Windows Form Designer
@@ -109,7 +109,7 @@ namespace Evdenia.Communication.DataTransmit
             Padding = new System.Windows.Forms.Padding(10);
             ShowInTaskbar = false;
             StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
-            Load += frmProgress_Load;
+            Load += DataTransmitProgressBar_Load;
             ((System.ComponentModel.ISupportInitialize)pictureBoxTransmitIcon).EndInit();
             ResumeLayout(false);
             PerformLayout();

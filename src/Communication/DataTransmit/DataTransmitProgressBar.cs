@@ -112,7 +112,7 @@ namespace Evdenia.Communication.DataTransmit
             Application.DoEvents();
         }
 
-        private void frmProgress_Load(object eventSender, System.EventArgs eventArgs)
+        private void DataTransmitProgressBar_Load(object eventSender, System.EventArgs eventArgs)
         {
             if (Owner is not null)
             {

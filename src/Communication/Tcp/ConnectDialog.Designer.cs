@@ -19,13 +19,13 @@ internal partial class ConnectDialog
 	/// Disposes the components of the form.
 	/// </summary>
 	[System.Diagnostics.DebuggerNonUserCode]
-	protected override void Dispose(bool Disposing)
+	protected override void Dispose(bool disposing)
 	{
-		if (Disposing && components != null)
+		if (disposing && components != null)
 		{
 			components.Dispose();
 		}
-		base.Dispose(Disposing);
+		base.Dispose(disposing);
 	}
 
 	/// <summary>
