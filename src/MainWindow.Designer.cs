@@ -28,7 +28,7 @@ namespace Evdenia
 		private ImageList _ImageListPreview;
 		private ListView _ListViewPreview;
 		private ImageList _ImageListUserTool;
-		private Timer _TimerBlickInfo;
+		private Timer _TimerFlickInfo;
 		private ToolStrip _ToolStripUserToolbar;
 		private ToolStripButton _ToolStripButtonCopy;
 		private ToolStripButton _ToolStripButtonPaste;
@@ -237,14 +237,14 @@ namespace Evdenia
 			set => _ImageListUserTool = value;
 		}
 
-		public Timer TimerBlickInfo
+		public Timer TimerFlickInfo
 		{
-			get => _TimerBlickInfo;
+			get => _TimerFlickInfo;
 			set
 			{
-				if (_TimerBlickInfo != null) _TimerBlickInfo.Tick -= tmrFlickInfo_Tick;
-				_TimerBlickInfo = value;
-				if (_TimerBlickInfo != null) _TimerBlickInfo.Tick += tmrFlickInfo_Tick;
+				if (_TimerFlickInfo != null) _TimerFlickInfo.Tick -= tmrFlickInfo_Tick;
+				_TimerFlickInfo = value;
+				if (_TimerFlickInfo != null) _TimerFlickInfo.Tick += tmrFlickInfo_Tick;
 			}
 		}
 
@@ -455,7 +455,7 @@ namespace Evdenia
 			_ImageListPreview = new ImageList(components);
 			_ListViewPreview = new ListView();
 			_ImageListUserTool = new ImageList(components);
-			_TimerBlickInfo = new Timer(components);
+			_TimerFlickInfo = new Timer(components);
 			_PanelToolbar = new FlowLayoutPanel();
 			_ToolStripToolbar = new ToolStrip();
 			_ToolStripButtonCopy = new ToolStripButton();
@@ -614,10 +614,10 @@ namespace Evdenia
 			resources.ApplyResources(_ImageListUserTool, "_ImageListUserTool");
 			_ImageListUserTool.TransparentColor = Color.FromArgb(0, 128, 128);
 			// 
-			// _TimerBlickInfo
+			// _TimerFlickInfo
 			// 
-			_TimerBlickInfo.Interval = 1000;
-			_TimerBlickInfo.Tick += tmrFlickInfo_Tick;
+			_TimerFlickInfo.Interval = 1000;
+			_TimerFlickInfo.Tick += tmrFlickInfo_Tick;
 			// 
 			// _PanelToolbar
 			// 

@@ -111,8 +111,8 @@ namespace Evdenia
             
 		// Copy is allowed while connected when there is a local selection or when the host handles
 		// clipboard events itself; Cut only in the second case.
-		var pasteEnabled = DataRouter.TcpManager.Connected && (Terminal.VisualSelection || SendEventsExt);
-		CopyEnabledSwitch(pasteEnabled);
+		var copyEnabled = DataRouter.TcpManager.Connected && (Terminal.VisualSelection || SendEventsExt);
+		CopyEnabledSwitch(copyEnabled);
 
 		var cutEnabled = DataRouter.TcpManager.Connected && SendEventsExt;
 		CutEnabledSwitch(cutEnabled);
@@ -437,7 +437,7 @@ namespace Evdenia
 
 	private void HandleTerminalPaint(object eventSender, PaintEventArgs eventArgs)
 	{            
-		Terminal.PaintTerminalNew(eventArgs.ClipRectangle, eventArgs.Graphics);
+		Terminal.PaintTerminal(eventArgs.ClipRectangle, eventArgs.Graphics);
 	}
 
 	private void mainWindow_KeyDown(object eventSender, KeyEventArgs eventArgs)
@@ -766,7 +766,7 @@ namespace Evdenia
 		switch (eventArgs.KeyChar)
 		{
 			case '\t':
-				outString = _shift ? "\x001B[Z" : ((char)9).ToString();
+				outString = _shift ? "\x001B[Z" : "\t";
 				break;
 			case '\r':
 				outString = "\r\n";
@@ -813,10 +813,9 @@ namespace Evdenia
 
 	private void tbrUserToolBar_ButtonClick(object eventSender, ToolStripItemClickedEventArgs eventArgs)
 	{
-		string id;
 		// The tag is padded with five spaces and then cut to five, so the host always gets a
 		// five-character id; a null tag gives five spaces.
-		id = eventArgs.ClickedItem.Tag?.ToString() + new String(' ', 5);
+		var id = eventArgs.ClickedItem.Tag?.ToString() + new String(' ', 5);
 		id = id.Substring(0, 5);
 
 		SendKey("\x001B\x001B(" + id);
@@ -841,8 +840,8 @@ namespace Evdenia
 	public void SetFlickingCaption(string s)
 	{
 		_flickingCaption = s;
-		TimerBlickInfo.Enabled = _flickingCaption?.Length > 0;
-		if (!TimerBlickInfo.Enabled) Text = _caption;
+		TimerFlickInfo.Enabled = _flickingCaption?.Length > 0;
+		if (!TimerFlickInfo.Enabled) Text = _caption;
 	}
 
 	private async void ServerConnect()
@@ -1008,7 +1007,7 @@ namespace Evdenia
 
 	public void mnuConnect_Click(object eventSender, EventArgs eventArgs)
 	{
-		showConnectDialog(ConfigManager);
+		ShowConnectDialog(ConfigManager);
 	}
 
 	public void mnuDisconnect_Click(object eventSender, EventArgs eventArgs)
@@ -1021,11 +1020,11 @@ namespace Evdenia
 			DataRouter.Disconnect();
 			ToDisconnectedState(true);
 			_sequencesParser.Reset();
-			showConnectDialog(ConfigManager);
+			ShowConnectDialog(ConfigManager);
 		}
 	}
 	
-	private void showConnectDialog(ConfigManager configManager)
+	private void ShowConnectDialog(ConfigManager configManager)
 	{
 		using (var cd = new ConnectDialog(configManager))
 		{

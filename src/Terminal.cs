@@ -46,7 +46,7 @@ namespace Evdenia
         private bool _cursorVisible;
 
         private bool _autoWrap;
-        private bool _flagIns;
+        private bool _insertMode;
 
         private FontStyle _fontStyle;
 
@@ -361,13 +361,13 @@ namespace Evdenia
             InvalidateCells(new Point(x, y), new Point(x + horizontalCount - 1, y + verticalCount- 1));
         }
 
-        public void DrawBox(int x1, int y1, int w, int h, int typ)
+        public void DrawBox(int x1, int y1, int w, int h, int type)
         {
             if (w < 2 || h < 2)
             {
                 w = w < 2 ? 1 : w;
                 h = h < 2 ? 1 : h;
-                typ = 4;
+                type = 4;
             }
 
             x1 = ValidateX(x1 - 1);
@@ -388,7 +388,7 @@ namespace Evdenia
                 h = y2 - y1 + 1;
             }
 
-            if (typ == 1 || typ == 2)
+            if (type == 1 || type == 2)
             {
                 Output('┌', x1, y1, 1, 1);
                 Output('┐', x2, y1, 1, 1);
@@ -402,13 +402,13 @@ namespace Evdenia
                 DrawVerticalLineRaw(x2, y1 + 1, h - 2);
             }
 
-            if (typ == 2 || typ == 3)
+            if (type == 2 || type == 3)
             {
                 Output(' ', x1 + 1, y1 + 1, w - 2, h - 2);
                 return;
             }
 
-            if (typ != 4)
+            if (type != 4)
             {
                 return;
             }
@@ -677,7 +677,7 @@ namespace Evdenia
             switch (hValueType)
             {
                 case "4":
-                    _flagIns = true;
+                    _insertMode = true;
                     break;
                 case "?25":
                     CursorOn = true;
@@ -697,7 +697,7 @@ namespace Evdenia
             switch (lValueType)
             {
                 case "4":
-                    _flagIns = false;
+                    _insertMode = false;
                     break;
                 case "?25":
                     CursorOn = false;
@@ -1077,7 +1077,7 @@ namespace Evdenia
         {
             FitToTerminalResolution(1);
 
-            if (_flagIns)
+            if (_insertMode)
             {
                 InsertChar();
             }
@@ -1126,7 +1126,7 @@ namespace Evdenia
             return new Point(xInd, yInd);
         }
 
-        public void PaintTerminalNew(Rectangle paintArea, Graphics graphics)
+        public void PaintTerminal(Rectangle paintArea, Graphics graphics)
         {
             var startPoint = GetCellCoordinatesFromPixels(paintArea.X, paintArea.Y, _columnsOffsets, _linesOffsets, _columns, _lines);
 
@@ -1168,10 +1168,10 @@ namespace Evdenia
             // Paint background
             for (var y = startPoint.Y; y <= endPoint.Y; y++)
             {
-                var topDesktopBg = _columnsOffsets[startPoint.X];
-                var topDesktop = _linesOffsets[y];
+                var left = _columnsOffsets[startPoint.X];
+                var top = _linesOffsets[y];
 
-                var lenBg = 0;
+                var width = 0;
                 for (var x = startPoint.X; x <= endPoint.X; x++)
                 {
                     outputCell = _terminalCells[y * _columns + x];
@@ -1180,15 +1180,15 @@ namespace Evdenia
                         : outputCell.BackgroundColor;
                     if (!bgCellColor.Equals(bgColor))
                     {
-                        DrawRectBg(topDesktopBg, topDesktop, lenBg, _linesOffsets[y + 1] - topDesktop, bgColor, graphics);
-                        topDesktopBg = _columnsOffsets[x];
+                        DrawRectBg(left, top, width, _linesOffsets[y + 1] - top, bgColor, graphics);
+                        left = _columnsOffsets[x];
                         bgColor = bgCellColor;
-                        lenBg = 0;
+                        width = 0;
                     }
-                    lenBg += _columnsOffsets[x + 1] - _columnsOffsets[x];
+                    width += _columnsOffsets[x + 1] - _columnsOffsets[x];
                 }
 
-                DrawRectBg(topDesktopBg, topDesktop, lenBg, _linesOffsets[y + 1] - topDesktop, bgColor, graphics);
+                DrawRectBg(left, top, width, _linesOffsets[y + 1] - top, bgColor, graphics);
             }
         }
 
@@ -1216,10 +1216,10 @@ namespace Evdenia
             // Paint strings
             for (var y = startPoint.Y; y <= endPoint.Y; y++)
             {
-                var leftDesktopStr = _columnsOffsets[startPoint.X];
-                var topDesktop = _linesOffsets[y];
+                var left = _columnsOffsets[startPoint.X];
+                var top = _linesOffsets[y];
 
-                var mystring = new StringBuilder(_columns);
+                var text = new StringBuilder(_columns);
                 var x = startPoint.X;
                 for (; x <= endPoint.X; x++)
                 {
@@ -1231,24 +1231,24 @@ namespace Evdenia
                     var currColumnWidth = _columnsOffsets[x + 1] - _columnsOffsets[x];
                     var charSizeNew = graphics.MeasureString(outputCell.Character.ToString(), currFont, int.MaxValue, stringFormat);
 
-                    if (mystring.Length >= MaxCharsPerDrawString
+                    if (text.Length >= MaxCharsPerDrawString
                         || outputCell.FontStyle != fontStyle
                         || !currFgColor.Equals(fgColor)
                         || EncodingUtils.IsSemiGraphical(outputCell.Character) != isSemiGraphical
                         || cellColumnWidth != currColumnWidth
                         || charSize != charSizeNew)
                     {
-                        PaintString(leftDesktopStr,
-                            topDesktop,
-                            _columnsOffsets[x] - leftDesktopStr,
-                            _linesOffsets[y + 1] - topDesktop,
+                        PaintString(left,
+                            top,
+                            _columnsOffsets[x] - left,
+                            _linesOffsets[y + 1] - top,
                             _lineHeightBase,
-                            mystring.ToString(),
+                            text.ToString(),
                             currFont,
                             fgColor,
                             graphics);
 
-                        mystring.Clear();
+                        text.Clear();
                         fgColor = currFgColor;
                         isSemiGraphical = EncodingUtils.IsSemiGraphical(outputCell.Character);
                         cellColumnWidth = currColumnWidth;
@@ -1259,21 +1259,21 @@ namespace Evdenia
                             currFont = GetFont(outputCell.FontStyle);
                             fontStyle = outputCell.FontStyle;
                         }
-                        leftDesktopStr = _columnsOffsets[x];
+                        left = _columnsOffsets[x];
                     }
-                    mystring.Append(outputCell.Character);
+                    text.Append(outputCell.Character);
                 }
-                PaintString(leftDesktopStr,
-                    topDesktop,
-                    _columnsOffsets[x] - leftDesktopStr,
-                    _linesOffsets[y + 1] - topDesktop,
+                PaintString(left,
+                    top,
+                    _columnsOffsets[x] - left,
+                    _linesOffsets[y + 1] - top,
                     _lineHeightBase,
-                    mystring.ToString(),
+                    text.ToString(),
                     currFont,
                     fgColor,
                     graphics);
 
-                mystring.Clear();
+                text.Clear();
             }
 
             currFont.Dispose();
@@ -1772,7 +1772,7 @@ namespace Evdenia
 
         public bool Moving(int x, int y, GeneralUtils.MouseButtons mouseButtons, out int cellX, out int cellY)
         {
-            var irqAccept = false;
+            var sendEvent = false;
 
             PixelCoordinatesToCellCoordinates(x, y, out cellX, out cellY);
             if (SendEvents || SendEventsExt)
@@ -1791,7 +1791,7 @@ namespace Evdenia
                             case GeneralUtils.MouseButtons.Left:
                             case GeneralUtils.MouseButtons.Right:
                             case GeneralUtils.MouseButtons.Middle:
-                                irqAccept = true;
+                                sendEvent = true;
                                 break;
                         }
                     }
@@ -1800,14 +1800,14 @@ namespace Evdenia
 
             if (mouseButtons != GeneralUtils.MouseButtons.Left || SendEventsExt || (_selectStartX < 0 || _selectStartY < 0))
             {
-                return irqAccept;
+                return sendEvent;
             }
 
             if (!VisualSelection)
             {
                 if (cellX - 1 == _selectStartX && cellY - 1 == _selectStartY)
                 {
-                    return irqAccept;
+                    return sendEvent;
                 }
                 InvalidateCells(new Point(_selectStartX, _selectStartY), new Point(_selectStartX + 1, _selectStartY + 1));
                 _selectEndX = _selectStartX;
@@ -1835,7 +1835,7 @@ namespace Evdenia
                     VerticalDec(r);
                 }
             }
-            return irqAccept;
+            return sendEvent;
         }
 
         public bool MouseClick(GeneralUtils.MouseButtons mouseButtons, out int cellX, out int cellY)
@@ -2065,14 +2065,14 @@ namespace Evdenia
 
         private void MouseSelCoords()
         {
-            var pomX = _selectEndX > _selectStartX ? _selectStartX : _selectEndX;
-            var pomY = _selectEndY > _selectStartY ? _selectStartY : _selectEndY;
+            var startX = _selectEndX > _selectStartX ? _selectStartX : _selectEndX;
+            var startY = _selectEndY > _selectStartY ? _selectStartY : _selectEndY;
 
             _selectEndX = _selectEndX < _selectStartX ? _selectStartX : _selectEndX;
             _selectEndY = _selectEndY < _selectStartY ? _selectStartY : _selectEndY;
 
-            _selectStartX = pomX;
-            _selectStartY = pomY;
+            _selectStartX = startX;
+            _selectStartY = startY;
         }
 
         private void MouseSelInit()
@@ -2105,26 +2105,26 @@ namespace Evdenia
         {
             MouseSelCoords();
 
-            var retStr = "";
+            var selection = "";
 
             for (var i = _selectStartY; i <= _selectEndY; i++)
             {
-                var mystring = "";
+                var line = "";
                 for (var j = _selectStartX; j <= _selectEndX; j++)
                 {
-                    mystring += _terminalCells[i * _columns + j].Character.ToString(CultureInfo.InvariantCulture);
+                    line += _terminalCells[i * _columns + j].Character.ToString(CultureInfo.InvariantCulture);
                 }
-                mystring = mystring.TrimEnd(' ');
+                line = line.TrimEnd(' ');
                 if (i < _selectEndY)
                 {
-                    mystring += "\r\n";
+                    line += "\r\n";
                 }
 
-                retStr += mystring;
+                selection += line;
             }
 
             ClearSelection();
-            return retStr;
+            return selection;
         }
 
         private void InvalidateCells(Point upperLeftPoint, Point bottomRightPoint)

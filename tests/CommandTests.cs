@@ -28,14 +28,14 @@ namespace Evdenia.Tests
                 UiThread.Run(() =>
                 {
                     Assert.Equal("Účetnictví – žluťoučký", session.Window.Text);
-                    Assert.True(session.Window.TimerBlickInfo.Enabled);
-                    Session.Invoke(session.Window.TimerBlickInfo, "OnTick", EventArgs.Empty);
+                    Assert.True(session.Window.TimerFlickInfo.Enabled);
+                    Session.Invoke(session.Window.TimerFlickInfo, "OnTick", EventArgs.Empty);
                     Assert.Equal("Účetnictví – žluťoučký     Nová zpráva", session.Window.Text);
                 });
                 session.Command("TITLE.FLICK", "");
                 UiThread.Run(() =>
                 {
-                    Assert.False(session.Window.TimerBlickInfo.Enabled);
+                    Assert.False(session.Window.TimerFlickInfo.Enabled);
                     Assert.Equal("Účetnictví – žluťoučký", session.Window.Text);
                 });
 

@@ -88,7 +88,7 @@ namespace Evdenia.Print
             if (_picaCharWidth * _columns > PrintAreaSize.X)
             {
                 CurrentFontFlags.FontStretch = FontStretch.User;
-                CurrentCharSize.X = (float)MathUtils.IntFloor(PrintAreaSize.X / (double)_columns);
+                CurrentCharSize.X = MathUtils.IntFloor(PrintAreaSize.X / (double)_columns);
             }
         }
 
@@ -116,9 +116,9 @@ namespace Evdenia.Print
             CurrentPageGraphics = ev.Graphics;
             for (int i = 0; i < _terminalCells.Length; ++i)
             {
-                Terminal.OutputCell actualCell = _terminalCells[i];
+                Terminal.OutputCell cell = _terminalCells[i];
                 using StringFormat stFormat = StringFormat.GenericTypographic;
-                using var font = new Font(PrintFontName, CurrentCharSize.Y, actualCell.FontStyle, GraphicsUnit.Point);
+                using var font = new Font(PrintFontName, CurrentCharSize.Y, cell.FontStyle, GraphicsUnit.Point);
                 // The measured width of the reference character gives the natural glyph width used
                 // to compute the horizontal scale factor.
                 var drawnCharPiece = CurrentPageGraphics.MeasureString(MeasuredCharacter, font, int.MaxValue, stFormat);
@@ -132,7 +132,7 @@ namespace Evdenia.Print
                 }
 
                 using var sb = new SolidBrush(CurrentFgColor);
-                CurrentPageGraphics.DrawString("" + actualCell.Character, font, sb, Point.Empty, stFormat);
+                CurrentPageGraphics.DrawString("" + cell.Character, font, sb, Point.Empty, stFormat);
 
                 CurrentPageGraphics.Restore(origin);
 

@@ -165,7 +165,7 @@ namespace Evdenia.Print
             PrintDocument.DocumentName = _printSettings.DocumentName;
             if (PrintDocument.DocumentName.Length == 0)
             {
-                PrintDocument.DocumentName = DefaultDocumentName; ;
+                PrintDocument.DocumentName = DefaultDocumentName;
             }
 
             // Copies.
@@ -314,13 +314,13 @@ namespace Evdenia.Print
 
             // Pica is 10 chars per inch. Elite is 12, pica condensed about 17 and elite condensed
             // 20. At 600 dpi these give 60, 50, about 35.3 and 30 dots.
-            _picaCharWidth = (float)(PrinterDpi.X / 10.0); ;
+            _picaCharWidth = (float)(PrinterDpi.X / 10.0);
             _eliteCharWidth = (float)(_picaCharWidth / 1.2);
             _picaCondensedCharWidth = (float)(_picaCharWidth / 1.7);
             _eliteCondensedCharWidth = (float)(_picaCharWidth / 2.0);
             // At 600 dpi, 6 lines per inch is 100 dots and 8 lines per inch is 75 dots.
-            _spacing6 = (float)(PrinterDpi.Y / 6.0); ;
-            _spacing8 = (float)(PrinterDpi.Y / 8.0); ;
+            _spacing6 = (float)(PrinterDpi.Y / 6.0);
+            _spacing8 = (float)(PrinterDpi.Y / 8.0);
         }
 
         private void InitPrintVariables()
@@ -436,7 +436,7 @@ namespace Evdenia.Print
         /// </summary>
         private void PrintPageEventHandler(object sender, PrintPageEventArgs ev)
         {
-            var prevCh = false;
+            var afterEsc = false;
             if (_firstPage)
             {
                 _firstPage = false;
@@ -456,16 +456,16 @@ namespace Evdenia.Print
             {
                 var ch = _charsBuffer[_currentPosition];
 
-                if (prevCh)
+                if (afterEsc)
                 {
                     // Escape sequence processing.
                     DoEsc(ch);
-                    prevCh = false;
+                    afterEsc = false;
                 }
                 else if (ch == 0x1B)
                 {
                     // ESC - Escape character.
-                    prevCh = true;
+                    afterEsc = true;
                 }
                 else
                 {
@@ -785,11 +785,11 @@ namespace Evdenia.Print
                 return new Color();
             }
 
-            var base64 = string.Join("", _charsBuffer.GetRange(_currentPosition + 1, 9));
+            var digits = string.Join("", _charsBuffer.GetRange(_currentPosition + 1, 9));
             _currentPosition += 9;
-            var red = StringUtils.StringToInt(base64.Substring(0, 3));
-            var green = StringUtils.StringToInt(base64.Substring(3, 3));
-            var blue = StringUtils.StringToInt(base64.Substring(6, 3));
+            var red = StringUtils.StringToInt(digits.Substring(0, 3));
+            var green = StringUtils.StringToInt(digits.Substring(3, 3));
+            var blue = StringUtils.StringToInt(digits.Substring(6, 3));
             return Color.FromArgb(red, green, blue);
         }
 

@@ -190,9 +190,9 @@ namespace Evdenia.Utils
             var multiplier = 1000000;
             var versionInteger = 0;
 
-            foreach (var credential in splitVersion)
+            foreach (var part in splitVersion)
             {
-                versionInteger += StringUtils.StringToInt(credential) * multiplier;
+                versionInteger += StringUtils.StringToInt(part) * multiplier;
                 multiplier /= 1000;
             }
 

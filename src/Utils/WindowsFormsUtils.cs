@@ -27,13 +27,13 @@ namespace Evdenia.Utils
                 return 0;
             }
 
-            int sceenArea = Screen.AllScreens.Select(screen =>
+            int screenArea = Screen.AllScreens.Select(screen =>
             {
                 Rectangle r = formRectangle;
                 r.Intersect(screen.WorkingArea);
                 return r.Width * r.Height;
             }).Aggregate(0, (total, x) => total + x);
-            return 100f * sceenArea / totalArea;
+            return 100f * screenArea / totalArea;
         }
 
         public static string GetStartupPath()

@@ -89,7 +89,7 @@ internal class TelnetParser
         switch (CurrentTelnetState)
         {
             case TelnetState.GoIac:
-                CurrentTelnetState = Iac1(b);
+                CurrentTelnetState = Iac(b);
                 break;
 
             case TelnetState.GoIacDo:
@@ -140,7 +140,7 @@ internal class TelnetParser
     /// Processes the IAC command received.
     /// </summary>
     /// <param name="b">The character received.</param>
-    private TelnetState Iac1(byte b)
+    private TelnetState Iac(byte b)
     {
         switch (b)
         {
@@ -504,7 +504,7 @@ internal class TelnetParser
         // If IAC has been received
         if (b == DataByte.IAC)
         {
-            // The next byte is handed to Iac1. When it is SE, Iac1 reads the parameters collected
+            // The next byte is handed to Iac. When it is SE, Iac reads the parameters collected
             // so far.
             return TelnetState.GoIac;
         }

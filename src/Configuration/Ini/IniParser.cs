@@ -17,11 +17,11 @@ namespace Evdenia.Configuration.Ini
         /// </summary>
         public void ParseFile(string fileName)
         {
-            StreamReader parserIni = new StreamReader(fileName, true);
-            string actualSection = null;
+            StreamReader reader = new StreamReader(fileName, true);
+            string currentSection = null;
 
             // Read the file line by line until EOF is reached
-            while (parserIni.ReadLine() is { } line)
+            while (reader.ReadLine() is { } line)
             {
                 // Remove surrounding white-space
                 line = line.Trim();
@@ -34,19 +34,19 @@ namespace Evdenia.Configuration.Ini
 
                 if (IsSection(line))
                 {
-                    actualSection = GetSectionName(line);
+                    currentSection = GetSectionName(line);
                 }
                 else if (IsKeyValue(line))
                 {
                     // Get the key and value
                     string[] kvPair = GetKeyValue(line);
                     // Save the key and value
-                    SaveKeyValue(actualSection, kvPair[0], kvPair[1]);
+                    SaveKeyValue(currentSection, kvPair[0], kvPair[1]);
                 }
             }
 
             // Not reached if reading throws, so the reader is then left open.
-            parserIni.Close();
+            reader.Close();
         }
 
         private static bool IsCommentOrEmpty(string line)
