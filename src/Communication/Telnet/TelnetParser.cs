@@ -180,8 +180,8 @@ internal class TelnetParser
                             // closes the subnegotiation.
                             ResponseGenerated?.Invoke(new byte[]
                             {
-                                (byte)255, // IAC
-                                (byte)250, // SB
+                                255, // IAC
+                                250, // SB
                                 24, // TERM
                                 0, // IS
                                 Convert.ToByte('D'),
@@ -193,8 +193,8 @@ internal class TelnetParser
                                 Convert.ToByte('1'),
                                 Convert.ToByte('0'),
                                 Convert.ToByte('0'),
-                                (byte)255, // IAC
-                                (byte)240 // SE
+                                255, // IAC
+                                240 // SE
                             });
                         }
 
@@ -215,8 +215,8 @@ internal class TelnetParser
                             // The speed is sent as "transmit,receive", and both are 57600.
                             ResponseGenerated?.Invoke(new byte[]
                             {
-                                (byte)255, // IAC
-                                (byte)250, // SB
+                                255, // IAC
+                                250, // SB
                                 32, // TSPEED
                                 0, // IS
                                 Convert.ToByte('5'),
@@ -230,8 +230,8 @@ internal class TelnetParser
                                 Convert.ToByte('6'),
                                 Convert.ToByte('0'),
                                 Convert.ToByte('0'),
-                                (byte)255, // IAC
-                                (byte)240 // SE
+                                255, // IAC
+                                240 // SE
                             });
                         }
                         break;
@@ -527,18 +527,18 @@ internal class TelnetParser
         _telnetTerminalTypeSent = false;
         ResponseGenerated?.Invoke(new byte[]
         {
-            (byte)255, // IAC
-            (byte)253, // DO
-            1,         // ECHO
-            (byte)255, // IAC
-            (byte)253, // DO
-            3,         // SUPPRESS-GO-AHEAD
-            (byte)255, // IAC
-            (byte)251, // WILL
-            31,        // WINSIZE
-            (byte)255, // IAC
-            (byte)251, // WILL
-            24         // TERM
+            255, // IAC
+            253, // DO
+            1,   // ECHO
+            255, // IAC
+            253, // DO
+            3,   // SUPPRESS-GO-AHEAD
+            255, // IAC
+            251, // WILL
+            31,  // WINSIZE
+            255, // IAC
+            251, // WILL
+            24   // TERM
         });
     }
 }
