@@ -91,12 +91,12 @@ namespace Evdenia
 		_escKeyAsSequence = value;
 	}
 
-					/// <summary>
-					/// Runs whenever the message queue empties, so the edit commands follow the
-					/// connection state without explicit updates. Nothing is done while minimized
-					/// or during a picture transfer.
-					/// </summary>
-					public void Application_Idle(object sender, EventArgs e)
+	/// <summary>
+	/// Runs whenever the message queue empties, so the edit commands follow the
+	/// connection state without explicit updates. Nothing is done while minimized
+	/// or during a picture transfer.
+	/// </summary>
+	public void Application_Idle(object sender, EventArgs e)
 	{
         if (WindowState == FormWindowState.Minimized)
         {

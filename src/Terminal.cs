@@ -537,12 +537,12 @@ namespace Evdenia
             }
 
             // Doplnění prázdných řádků
-            var whichLine = Math.Min(numLines, _scrollB - _cursorPositionY + 1);
-            for (var line = 0; line < whichLine; line++)
+            var blankLines = Math.Min(numLines, _scrollB - _cursorPositionY + 1);
+            for (var line = 0; line < blankLines; line++)
             {
                 for (var column = 0; column < _columns; column++)
                 {
-                    _terminalCells[(_scrollB - whichLine + 1 + line) * _columns + column] = new OutputCell(_colorForeground, _colorBackground, ' ');
+                    _terminalCells[(_scrollB - blankLines + 1 + line) * _columns + column] = new OutputCell(_colorForeground, _colorBackground, ' ');
                 }
             }
 
@@ -1520,8 +1520,7 @@ namespace Evdenia
                         _colorForeground =ColorUtils.GetStandardColor(7);
                         break;
                     case 38:
-                        var fgColor = ColorUtils.ParseColor(att.Substring(att.IndexOf(':') + 1));
-                        _colorForeground = fgColor;
+                        _colorForeground = ColorUtils.ParseColor(att.Substring(att.IndexOf(':') + 1));
                         break;
                     case 39:
                         // Default foreground color
@@ -1553,8 +1552,7 @@ namespace Evdenia
                         _colorBackground = ColorUtils.GetStandardColor(7);
                         break;
                     case 48:
-                        var bgColor = ColorUtils.ParseColor(att.Substring(att.IndexOf(':') + 1));
-                        _colorBackground = bgColor;
+                        _colorBackground = ColorUtils.ParseColor(att.Substring(att.IndexOf(':') + 1));
                         break;
                     case 49:
                         // Default background color

@@ -154,8 +154,7 @@ namespace Evdenia.Utils
 
         public static bool FolderBrowserDialog(string description, string selectedPath, out string selectedPathOut)
         {
-            var fbd = new FolderBrowserDialog {Description = description, SelectedPath = selectedPath};
-            using (fbd)
+            using (var fbd = new FolderBrowserDialog {Description = description, SelectedPath = selectedPath})
             {
                 if (fbd.ShowDialog() == DialogResult.OK)
                 {
