@@ -243,7 +243,7 @@ namespace Evdenia.Configuration
 			}
 			if (registryLoader.WindowPosition != null)
 			{
-				// The window position is read with the minimum size.
+				// The stored size is raised to at least the minimum size.
 				WindowState = StringToWindowPosition(registryLoader.WindowPosition, MinWidthPixel, MinHeightPixel);
 			}
 		}
@@ -393,14 +393,19 @@ namespace Evdenia.Configuration
 
 		public static void SaveConnection(string connectionName, string host, string port, bool tls)
 		{
-			RegistryUtils.SetRegistryValue(RegistryConstants.RegBasePath + "\\" + RegistryConstants.RegKeyConnection + "\\" + connectionName, RegistryConstants.RegKeyServer, host, RegistryValueKind.String);
-			RegistryUtils.SetRegistryValue(RegistryConstants.RegBasePath + "\\" + RegistryConstants.RegKeyConnection + "\\" + connectionName, RegistryConstants.RegKeyPort, port, RegistryValueKind.String);
-			RegistryUtils.SetRegistryValue(RegistryConstants.RegBasePath + "\\" + RegistryConstants.RegKeyConnection + "\\" + connectionName, RegistryConstants.RegKeyTls, tls ? "True" : "False", RegistryValueKind.String);
+			RegistryUtils.SetRegistryValue(ConnectionKey(connectionName), RegistryConstants.RegKeyServer, host, RegistryValueKind.String);
+			RegistryUtils.SetRegistryValue(ConnectionKey(connectionName), RegistryConstants.RegKeyPort, port, RegistryValueKind.String);
+			RegistryUtils.SetRegistryValue(ConnectionKey(connectionName), RegistryConstants.RegKeyTls, tls ? "True" : "False", RegistryValueKind.String);
 		}
 
 		private static void SaveFontName(string fontName)
 		{
 			RegistryUtils.SetRegistryValue(RegistryConstants.RegBasePath, RegistryConstants.RegKeyFont, fontName, RegistryValueKind.String);
+		}
+
+		private static string ConnectionKey(string connectionName)
+		{
+			return RegistryConstants.RegBasePath + "\\" + RegistryConstants.RegKeyConnection + "\\" + connectionName;
 		}
 
 		public static string[] GetConnectionNames()
@@ -412,19 +417,19 @@ namespace Evdenia.Configuration
 
 		public static string GetServerOfConnection(string connectionName)
 		{
-			return RegistryUtils.GetRegistryValue(RegistryConstants.RegBasePath + "\\" + RegistryConstants.RegKeyConnection + "\\" + connectionName, RegistryConstants.RegKeyServer, "");
+			return RegistryUtils.GetRegistryValue(ConnectionKey(connectionName), RegistryConstants.RegKeyServer, "");
 		}
 
 		public static string GetPortOfConnection(string connectionName)
 		{
-			return RegistryUtils.GetRegistryValue(RegistryConstants.RegBasePath + "\\" + RegistryConstants.RegKeyConnection + "\\" + connectionName, RegistryConstants.RegKeyPort, "");
+			return RegistryUtils.GetRegistryValue(ConnectionKey(connectionName), RegistryConstants.RegKeyPort, "");
 		}
 
 		public static bool GetTlsOfConnection(string connectionName)
 		{
 			// Only the exact string "True" counts as enabled; a missing value falls back to
 			// "False".
-			return StringUtils.Equals(RegistryUtils.GetRegistryValue(RegistryConstants.RegBasePath + "\\" + RegistryConstants.RegKeyConnection + "\\" + connectionName, RegistryConstants.RegKeyTls, "False"), "True");
+			return StringUtils.Equals(RegistryUtils.GetRegistryValue(ConnectionKey(connectionName), RegistryConstants.RegKeyTls, "False"), "True");
 		}
 
 		public static void DeleteConnection(string connectionName)
